@@ -1,0 +1,14 @@
+namespace BackgroundSwitcher;
+
+/// <summary>
+/// Values are implicit from zero, so reordering members renumbers them.
+/// </summary>
+public enum GoogleMode
+{
+    RecentPhotos,
+    SpecificAlbum,
+    SharedAlbum,
+    Category,
+    AYearAgo,
+    Favourites
+}

@@ -1,0 +1,10 @@
+namespace BackgroundSwitcher {
+	/// <summary>
+	/// Order matters if values are stored or compared as numbers.
+	/// </summary>
+	public enum PicasaPhotoSize {
+		Large,
+		Medium,
+		Thumbnail
+	}
+}
