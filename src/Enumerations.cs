@@ -279,7 +279,11 @@ namespace BackgroundSwitcher
         /// One monitor is elected as 'primary'. The image can then be displayed
         /// full screen on that monitor only, any unselected monitors will be black.
         /// </summary>
-        SpecificMonitorOnly
+        SpecificMonitorOnly,
+        /// <summary>
+        /// The first picture is drawn whole on every monitor, each copy sized for its own monitor.
+        /// </summary>
+        SpectrumAcrossAll
     }
 
     public enum PexelsSearchType
@@ -325,6 +329,8 @@ namespace BackgroundSwitcher
         tile,
         scale,
         overscale,
+        fit,
+        span,
         thumbnailmosaic,
         fourpicmontage,
         polaroidpile,

@@ -10,5 +10,8 @@ public enum GoogleMode
     SharedAlbum,
     Category,
     AYearAgo,
+    TwoYearsAgo,
+    FiveYearsAgo,
+    TenYearsAgo,
     Favourites
 }

@@ -190,7 +190,7 @@ namespace BackgroundSwitcher {
             var collValues = new NameValueCollection();
             collValues.Add("method", "search/photos");
             collValues.Add("query", terms);
-            if(col != UnsplashColour.Unspecified) {
+            if(col != UnsplashColour.Any) {
                 collValues.Add("color", UnsplashColourTransformer.ForAPI(col));
             }
 
