@@ -28,14 +28,14 @@ namespace BackgroundSwitcher
         {
             if (Globals.Settings.flickr_oauth_info != null && !Globals.Settings.flickr_oauth_info.IsEmpty())
             {
-                using (Flickr f = new Flickr(Globals.Settings.flickr_oauth_info))
+                using (Flickr f = new Flickr(Globals.Settings.flickr_oauth_info, null))
                 {
                     f.OAuthCheckToken(Globals.Settings.flickr_oauth_info.Token);
                 }
             }
 
             // The working client is created even when no authorisation is saved.
-            _flickr = new Flickr(Globals.Settings.flickr_oauth_info);
+            _flickr = new Flickr(Globals.Settings.flickr_oauth_info, null);
         }
 
         /// <summary>

@@ -1,4 +1,4 @@
-using System.Windows.Security.Credentials;
+using Windows.Security.Credentials;
 using System.Collections.Generic;
 
 namespace BackgroundSwitcher

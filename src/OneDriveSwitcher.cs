@@ -83,7 +83,7 @@ namespace BackgroundSwitcher
             // sets, such as overlapping recursive folders, is listed once before the shuffle.
             foreach (var photo in photos)
             {
-                if (!ht.ContainsKey(photo.UniqueIdentifier))
+                if (!ht.Contains(photo.UniqueIdentifier))
                 {
                     ht.Add(photo.UniqueIdentifier);
                     al.Add(photo);
