@@ -63,6 +63,10 @@ namespace BackgroundSwitcher
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
+            if (Globals.PictureBrowserDialogSize.Width > 0)
+            {
+                Size = Globals.PictureBrowserDialogSize;
+            }
 
             List<KeyValuePair<DateTime, string[]>> pictures = new List<KeyValuePair<DateTime, string[]>>();
             HashSet<string> seen = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
@@ -95,6 +99,12 @@ namespace BackgroundSwitcher
                 _thumbnail_list.Items.Add(string.Empty);
             }
             _thumbnail_list.ImageFiles = files;
+        }
+
+        protected override void OnFormClosed(FormClosedEventArgs e)
+        {
+            Globals.PictureBrowserDialogSize = Size;
+            base.OnFormClosed(e);
         }
 
         private void _view_button_Click(object sender, EventArgs e)
