@@ -783,9 +783,9 @@ namespace BackgroundSwitcher
         }
 
         /// <summary>
-        /// Hands the request to the tray's hidden window on the thread that owns it. The window
-        /// is found in-process, since Mono's windows are not Win32 windows that FindWindow
-        /// could see.
+        /// Hands the request to the tray's hidden window (title URLsAndKeys.HiddenWindowTitle) on
+        /// the thread that owns it, as if the WM_REQUEST message with LParam 1 had come. The window
+        /// is reached in-process: Mono's windows are not Win32 windows FindWindow could see.
         /// </summary>
         private static void SendToHiddenWindow(int message)
         {
@@ -797,28 +797,15 @@ namespace BackgroundSwitcher
                     Message m = Message.Create(window.Handle, message, IntPtr.Zero, new IntPtr(1));
                     window.WindowTarget.OnMessage(ref m);
                 });
-                return;
-            }
-
-            IntPtr hwnd = WinAPI.FindWindow(null, URLsAndKeys.HiddenWindowTitle);
-            if (hwnd != IntPtr.Zero)
-            {
-                WinAPI.SendMessage(hwnd, message, IntPtr.Zero, new UIntPtr(1));
             }
         }
 
+        /// <summary>
+        /// NotifyIconEx's hidden window: never shown, so it is not among Application.OpenForms
+        /// under Mono; it is created with the tray, before any request can come.
+        /// </summary>
         private static Control FindHiddenWindow()
         {
-            string title = URLsAndKeys.HiddenWindowTitle;
-            foreach (Form form in Application.OpenForms)
-            {
-                if (form.Text == title)
-                {
-                    return form;
-                }
-            }
-
-            // the hidden window is never shown, so it need not be among the open forms
             FieldInfo sink = typeof(NotifyIconEx).GetField("m_messageSink", BindingFlags.NonPublic | BindingFlags.Static);
             return sink == null ? null : sink.GetValue(null) as Control;
         }

@@ -6,7 +6,7 @@ using System.Text;
 namespace BackgroundSwitcher
 {
     /// <summary>
-    /// Reads a Webshots picture file: a .wb1 or .wbz holds one JPEG after a header, a .wbc a
+    /// Reads a Webshots picture file: a .wb1, .wbp or .wbz holds one JPEG after a header, a .wbc a
     /// collection of them. The JPEG streams are found by their markers (SOI to EOI, walking the
     /// segments so embedded thumbnails are skipped); the text before each one is its header,
     /// where the title and credit are looked up.
@@ -43,7 +43,7 @@ namespace BackgroundSwitcher
         public static bool IsWebshotsFile(string file)
         {
             string extension = Path.GetExtension(FileWithContents.TrueFileName(file) ?? string.Empty).ToLowerInvariant();
-            return extension == ".wb1" || extension == ".wbc" || extension == ".wbz";
+            return extension == ".wb1" || extension == ".wbc" || extension == ".wbp" || extension == ".wbz";
         }
 
         /// <summary>
