@@ -725,7 +725,7 @@ namespace BackgroundSwitcher
             }
             catch (Exception e)
             {
-                throw new SwitcherException(e.Message, Resources.HelpFailedToShowHelp, e);
+                throw new SwitcherException(e.Message, Resources.HelpExceptionThrownWhenTryingToShow, e);
             }
         }
 

@@ -77,6 +77,10 @@ namespace BackgroundSwitcher
             catch (IOException)
             {
             }
+            catch (System.Runtime.InteropServices.ExternalException)
+            {
+                // GDI+ refusing to write the file
+            }
         }
 
         /// <summary>

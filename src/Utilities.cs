@@ -405,9 +405,14 @@ namespace BackgroundSwitcher
             HashSet<string> names = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             foreach (string program in programs)
             {
-                if (!string.IsNullOrEmpty(program) && program.Trim().Length > 0)
+                string name = Path.GetFileName((program ?? string.Empty).Trim());
+                if (name.EndsWith(".exe", StringComparison.OrdinalIgnoreCase))
                 {
-                    names.Add(Path.GetFileNameWithoutExtension(program.Trim()));
+                    name = name.Substring(0, name.Length - 4);
+                }
+                if (name.Length > 0)
+                {
+                    names.Add(name);
                 }
             }
 
