@@ -34,8 +34,6 @@ namespace BackgroundSwitcher
             foreach (string attachment in _attachments)
             {
                 WinAPI.MapiFileDesc file = new WinAPI.MapiFileDesc();
-                // -1: the attachment is not placed inside the text.
-                file.nPosition = -1;
                 file.lpszPathName = attachment;
                 file.lpszFileName = Path.GetFileName(attachment);
 
