@@ -471,6 +471,12 @@ namespace BackgroundSwitcher {
             }
         }
         
+        internal static string ALLARIAMustExit {
+            get {
+                return ResourceManager.GetString("ALLARIAMustExit", resourceCulture);
+            }
+        }
+        
         internal static string AllFriendsAndFamily {
             get {
                 return ResourceManager.GetString("AllFriendsAndFamily", resourceCulture);
