@@ -156,10 +156,10 @@ namespace BackgroundSwitcher
             switch (SearchType)
             {
                 case LastFmSearchType.TopAlbums:
-                    return Properties.Resources.TopAlbums;
+                    return Resources.TopAlbums;
                 case LastFmSearchType.RecentTracks:
                 default:
-                    return Properties.Resources.RecentTracks;
+                    return Resources.RecentTracks;
             }
         }
 
@@ -293,7 +293,7 @@ namespace BackgroundSwitcher
                 }
                 else
                 {
-                    throw new LastFmException(String.Format(CultureInfo.CurrentCulture, Properties.Resources.InvalidResponse, Source));
+                    throw new LastFmException(String.Format(CultureInfo.CurrentCulture, Resources.InvalidResponse, Source));
                 }
             }
             throw new LastFmException(GetError(doc));
@@ -503,7 +503,7 @@ namespace BackgroundSwitcher
             }
             catch
             {
-                return Properties.Resources.WebResponseIsNotValid;
+                return Resources.WebResponseIsNotValid;
             }
         }
         private void LoadXmlDoc(XmlDocument doc, string response)
@@ -516,11 +516,11 @@ namespace BackgroundSwitcher
             }
             catch (XmlException)
             {
-                throw new LastFmException(String.Format(CultureInfo.CurrentCulture, Properties.Resources.InvalidResponse, _source));
+                throw new LastFmException(String.Format(CultureInfo.CurrentCulture, Resources.InvalidResponse, _source));
             }
             catch (Exception ex)
             {
-                throw new LastFmException(String.Format(CultureInfo.CurrentCulture, Properties.Resources.SourceErrorMessageFormatter, Environment.NewLine, ex.Message, _source));
+                throw new LastFmException(String.Format(CultureInfo.CurrentCulture, Resources.SourceErrorMessageFormatter, Environment.NewLine, ex.Message, _source));
             }
         }
     }

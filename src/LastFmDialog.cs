@@ -96,17 +96,17 @@ namespace BackgroundSwitcher
             _original_size = this.Size;
 
             // initialize controls
-            _source_combo.Items.Add(Properties.Resources.RecentTracks);
+            _source_combo.Items.Add(Resources.RecentTracks);
             // Item order matters: index 0 is recent tracks and index 1 is top albums, matching the
             // switch below and the one in the OK handler.
-            _source_combo.Items.Add(Properties.Resources.TopAlbums);
+            _source_combo.Items.Add(Resources.TopAlbums);
 
-            this.Text = Properties.Resources.AddEditXPhotos.FormatQuick(LastFm.Source);
+            this.Text = Resources.AddEditXPhotos.FormatQuick(LastFm.Source);
 
-            SetTextAndTooltip(_source_label, Properties.Resources.ChooseFrom);
-            SetTextAndTooltip(_ok_button, Properties.Resources.OKButtonText);
-            SetTextAndTooltip(_cancel_button, Properties.Resources.Cancel);
-            SetTextAndTooltip(_link, Properties.Resources.GoToX.FormatQuick("last.fm"), Properties.Resources.HomepageLinkTooltip);
+            SetTextAndTooltip(_source_label, Resources.ChooseFrom);
+            SetTextAndTooltip(_ok_button, Resources.OKButtonText);
+            SetTextAndTooltip(_cancel_button, Resources.Cancel);
+            SetTextAndTooltip(_link, Resources.GoToX.FormatQuick("last.fm"), Resources.HomepageLinkTooltip);
             switch (Globals.UILanguage)
             {
                 case "hu":

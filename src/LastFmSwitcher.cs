@@ -32,7 +32,7 @@ namespace BackgroundSwitcher
                     sets.Add(new LastFmPhotoSet(set));
             }
             if (sets.Count == 0)
-                throw new SwitcherException(Properties.Resources.FailedToGetPhotos);
+                throw new SwitcherException(Resources.FailedToGetPhotos);
 
             // Sets are taken in random order and each is removed after one attempt, so every
             // enabled set is tried exactly once.
@@ -61,7 +61,7 @@ namespace BackgroundSwitcher
                     if (sets.Count == 1)
                     {
                         if (photos == null || photos.Count == 0)
-                            throw new SwitcherException(string.Format(CultureInfo.CurrentCulture, Properties.Resources.SourceErrorMessageFormatter, Environment.NewLine, ex.Message, LastFm.Source));
+                            throw new SwitcherException(string.Format(CultureInfo.CurrentCulture, Resources.SourceErrorMessageFormatter, Environment.NewLine, ex.Message, LastFm.Source));
                     }
                 }
                 sets.Remove(set);

@@ -42,7 +42,7 @@ namespace BackgroundSwitcher
             // With no enabled sets, this fails before any request is made.
             if (onedrive_photo_sets.Count == 0)
             {
-                throw new SwitcherException(Properties.Resources.FailedToGetPhotos);
+                throw new SwitcherException(Resources.FailedToGetPhotos);
             }
 
             // Sets are tried in random order, and each is removed after one attempt. A failing set
@@ -65,7 +65,7 @@ namespace BackgroundSwitcher
                             throw new SwitcherException(
                                 string.Format(
                                     CultureInfo.CurrentCulture,
-                                    Properties.Resources.SourceErrorMessageFormatter, 
+                                    Resources.SourceErrorMessageFormatter, 
                                     Environment.NewLine,
                                     exception.Message, 
                                     OneDrive.Source));

@@ -98,7 +98,7 @@ namespace BackgroundSwitcher {
             Object obj;
 
             if(!SimpleJson.TryDeserializeObject(result, out obj)) {
-                throw new UnsplashException(String.Format(CultureInfo.CurrentCulture, Properties.Resources.InvalidResponse, _source));
+                throw new UnsplashException(String.Format(CultureInfo.CurrentCulture, Resources.InvalidResponse, _source));
             }
             var results = obj as JsonObject;
 
@@ -135,7 +135,7 @@ namespace BackgroundSwitcher {
             Object obj;
 
             if(!SimpleJson.TryDeserializeObject(result, out obj)) {
-                throw new UnsplashException(String.Format(CultureInfo.CurrentCulture, Properties.Resources.InvalidResponse, _source));
+                throw new UnsplashException(String.Format(CultureInfo.CurrentCulture, Resources.InvalidResponse, _source));
             }
             var results = obj as JsonObject;
             CheckResponse(results, false);
@@ -161,7 +161,7 @@ namespace BackgroundSwitcher {
             collValues.Add("method", "me");
             Object obj;
             if(!SimpleJson.TryDeserializeObject(GetResponse(collValues), out obj)) {
-                throw new UnsplashException(String.Format(CultureInfo.CurrentCulture, Properties.Resources.InvalidResponse, _source));
+                throw new UnsplashException(String.Format(CultureInfo.CurrentCulture, Resources.InvalidResponse, _source));
             }
             var results = obj as JsonObject;
             CheckResponse(results, false);
@@ -263,7 +263,7 @@ namespace BackgroundSwitcher {
                 parameters["page"] = page_count.ToString();
                 Object obj;
                 if(!SimpleJson.TryDeserializeObject(GetResponse(parameters), out obj)) {
-                    throw new UnsplashException(String.Format(CultureInfo.CurrentCulture, Properties.Resources.InvalidResponse, _source));
+                    throw new UnsplashException(String.Format(CultureInfo.CurrentCulture, Resources.InvalidResponse, _source));
                 }
                 // Anything other than an array, such as an error object, ends paging quietly, and
                 // the collections read so far are still cached.
@@ -334,7 +334,7 @@ namespace BackgroundSwitcher {
                                 });
                                 WebConnection.ResponseToString(resp);
                             } catch(UnsplashException) {
-                                throw new UnsplashException(Properties.Resources.AuthenticationRevokedError, ex);
+                                throw new UnsplashException(Resources.AuthenticationRevokedError, ex);
                             } catch(WebConnectionException inner_ex) {
                                 throw new UnsplashException(inner_ex.Message, inner_ex);
                             }
@@ -366,7 +366,7 @@ namespace BackgroundSwitcher {
                 parameters["page"] = page_count.ToString();
                 Object obj;
                 if(!SimpleJson.TryDeserializeObject(GetResponse(parameters), out obj)) {
-                    throw new UnsplashException(String.Format(CultureInfo.CurrentCulture, Properties.Resources.InvalidResponse, _source));
+                    throw new UnsplashException(String.Format(CultureInfo.CurrentCulture, Resources.InvalidResponse, _source));
                 }
                 // Search responses wrap the photo array in an object under "results", while the
                 // other endpoints return the array directly. An object that has no "results" ends
@@ -452,7 +452,7 @@ namespace BackgroundSwitcher {
         /// array, otherwise with the generic invalid-response message.
         /// </summary>
         private void CheckResponse(JsonObject results, bool throw_if_no_errors = true) {
-            var err_msg = String.Format(CultureInfo.CurrentUICulture, Properties.Resources.InvalidResponse, _source);
+            var err_msg = String.Format(CultureInfo.CurrentUICulture, Resources.InvalidResponse, _source);
             if(!results.ContainsKey("errors")) {
                 if(throw_if_no_errors) {
                     throw new UnsplashException(err_msg);
@@ -525,7 +525,7 @@ namespace BackgroundSwitcher {
                             } catch(UnsplashException) {
                                 // GetRefreshToken reports any failed or unreadable refresh as an
                                 // UnsplashException, which is shown here as revoked access.
-                                throw new UnsplashException(Properties.Resources.AuthenticationRevokedError, exrec);
+                                throw new UnsplashException(Resources.AuthenticationRevokedError, exrec);
                             } catch(WebConnectionException inner_ex) {
                                 throw new UnsplashException(inner_ex.Message, inner_ex);
                             }
