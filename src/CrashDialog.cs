@@ -64,6 +64,7 @@ namespace BackgroundSwitcher
             string heading = string.Format(CultureInfo.InvariantCulture, "{0} {1} ({2})", _app_name, Application.ProductVersion, _area);
             _report_edit.Text = heading + Environment.NewLine + Environment.NewLine + BugReport.GetExceptionDescription(Exception) +
                 Environment.NewLine + Environment.NewLine + BugReport.GetExtraInformation(Exception, false);
+            ActiveControl = _close_button;
         }
 
         private void _copy_button_Click(object sender, EventArgs e)

@@ -55,7 +55,7 @@ namespace BackgroundSwitcher
         }
 
         /// <summary>
-        /// The editors take the width that the labels leave.
+        /// The editors take the width that the labels and the vertical scroll bar leave.
         /// </summary>
         protected override void OnClientSizeChanged(EventArgs e)
         {
@@ -64,7 +64,7 @@ namespace BackgroundSwitcher
             {
                 if (!(control is Label))
                 {
-                    control.Width = Math.Max(120, ClientSize.Width - control.Left - 8);
+                    control.Width = Math.Max(120, ClientSize.Width - control.Left - 8 - SystemInformation.VerticalScrollBarWidth);
                 }
             }
         }
