@@ -194,8 +194,7 @@ namespace BackgroundSwitcher
                         Pair<string, string> tokens = smugmug.OAuthGetLoginTokens();
                         _request_token = tokens.First;
                         _request_secret = tokens.Second;
-                        string url = URLsAndKeys.SmugMugOAuthAuthoriseURL;
-                        return url.Contains("{0}") ? string.Format(CultureInfo.InvariantCulture, url, tokens.First) : url + Uri.EscapeDataString(tokens.First);
+                        return string.Format(CultureInfo.InvariantCulture, URLsAndKeys.SmugMugOAuthAuthoriseURL, Uri.EscapeDataString(tokens.First));
                     }
             }
         }

@@ -103,7 +103,7 @@ namespace BackgroundSwitcher
                 return combo;
             }
 
-            TextBox box = new TextBox { Text = GetText(field) };
+            TextBox box = new TextBox { Text = GetText(field), UseSystemPasswordChar = field.Name.IndexOf("password", StringComparison.OrdinalIgnoreCase) >= 0 };
             if (type == typeof(List<string>))
             {
                 box.Multiline = true;
