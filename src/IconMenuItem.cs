@@ -7,12 +7,14 @@ namespace BackgroundSwitcher
     /// <summary>
     /// A menu item drawn by its owner, with a small image to the left of its text. Items without
     /// an image leave that space empty, so that the texts of one menu line up; "-" stays a plain
-    /// separator.
+    /// separator. Mono does not ask for the size and makes the item as wide as its own text with
+    /// a narrow margin, so the text is drawn on one line, close to the image, in the menu's font.
     /// </summary>
     public class IconMenuItem : MenuItem
     {
         const int _image_size = 16;
-        const int _margin = 4;
+        const int _margin = 3;
+        const TextFormatFlags _text_format = TextFormatFlags.Left | TextFormatFlags.VerticalCenter | TextFormatFlags.SingleLine | TextFormatFlags.NoPadding;
 
         Image _image;
 
@@ -32,7 +34,7 @@ namespace BackgroundSwitcher
 
         protected override void OnMeasureItem(MeasureItemEventArgs e)
         {
-            Size text = TextRenderer.MeasureText(e.Graphics, Text, SystemFonts.MenuFont);
+            Size text = TextRenderer.MeasureText(e.Graphics, Text, SystemInformation.MenuFont, new Size(int.MaxValue, int.MaxValue), _text_format);
 
             e.ItemWidth = _image_size + 4 * _margin + text.Width;
             e.ItemHeight = Math.Max(_image_size, text.Height) + _margin;
@@ -59,10 +61,10 @@ namespace BackgroundSwitcher
                 }
             }
 
-            Rectangle text = new Rectangle(e.Bounds.X + _image_size + 3 * _margin, e.Bounds.Y, e.Bounds.Width - _image_size - 3 * _margin, e.Bounds.Height);
+            Rectangle text = new Rectangle(e.Bounds.X + _image_size + 2 * _margin, e.Bounds.Y, e.Bounds.Width - _image_size - 2 * _margin, e.Bounds.Height);
             Color colour = !Enabled ? SystemColors.GrayText : selected ? SystemColors.HighlightText : SystemColors.MenuText;
 
-            TextRenderer.DrawText(e.Graphics, Text, SystemFonts.MenuFont, text, colour, TextFormatFlags.Left | TextFormatFlags.VerticalCenter);
+            TextRenderer.DrawText(e.Graphics, Text, e.Font, text, colour, _text_format);
 
             base.OnDrawItem(e);
         }

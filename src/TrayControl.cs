@@ -33,6 +33,7 @@ namespace BackgroundSwitcher
         NotifyIconEx _notify_icon;
         TrayControlState _state = TrayControlState.Enabled;
         EventHandler _balloon_click;
+        string _icon_key;
         object _lock = new object();
 
         public TrayControl(params CallbackFunction[] callbacks)
@@ -159,17 +160,25 @@ namespace BackgroundSwitcher
 
                 if (Globals.Settings.show_tray_icon)
                 {
-                    // The high-DPI icon takes the system's small-icon size, the other the classic
-                    // 16 pixels. The old icon is freed once the shell has the new one.
-                    Icon old = _notify_icon.Icon;
-                    using (Icon loaded = (Icon)Images.ResourceManager.GetObject(icon.ToString(), Images.Culture))
-                    {
-                        _notify_icon.Icon = new Icon(loaded, Globals.Settings.use_high_dpi_tray_icon ? SystemInformation.SmallIconSize : new Size(16, 16));
-                    }
-                    if (old != null)
-                        old.Dispose();
-
+                    // The tip goes first, so that the icon is added to the tray with it.
                     _notify_icon.Text = tip;
+
+                    // The high-DPI icon takes the system's small-icon size, the other the classic
+                    // 16 pixels. An icon is loaded only when it changes; the old one is freed once
+                    // the shell has the new one.
+                    string icon_key = icon.ToString() + Globals.Settings.use_high_dpi_tray_icon;
+                    if (icon_key != _icon_key)
+                    {
+                        _icon_key = icon_key;
+                        Icon old = _notify_icon.Icon;
+                        using (Icon loaded = (Icon)Images.ResourceManager.GetObject(icon.ToString(), Images.Culture))
+                        {
+                            _notify_icon.Icon = new Icon(loaded, Globals.Settings.use_high_dpi_tray_icon ? SystemInformation.SmallIconSize : new Size(16, 16));
+                        }
+                        if (old != null)
+                            old.Dispose();
+                    }
+
                     _notify_icon.Visible = true;
                 }
                 else
