@@ -63,7 +63,8 @@ namespace BackgroundSwitcher
             _notify_icon.DoubleClick += delegate { Run(Command.Settings); };
 
             // Requests sent to the hidden window (another copy of the program, the hotkeys, other
-            // threads) go straight to their callbacks, like the menu's items.
+            // threads) go to their callbacks even while busy, unlike the greyed menu: Switcher's
+            // hotkey flags are cleared only by the callbacks themselves.
             _notify_icon.ShowSettings += delegate { Run(Command.Settings); };
             _notify_icon.ViewCurrentPicture += delegate { Run(Command.GoToCurrent); };
             _notify_icon.Next += delegate { Run(Command.Next); };
