@@ -79,7 +79,14 @@ namespace BackgroundSwitcher
         {
             if (keyData == Keys.F1)
             {
-                Globals.ShowHelpTopic(TopicURL);
+                try
+                {
+                    Globals.ShowHelpTopic(TopicURL);
+                }
+                catch (SwitcherException e)
+                {
+                    MessageBox.Show(this, e.DisplayMessage, Text);
+                }
                 return true;
             }
             return base.ProcessCmdKey(ref msg, keyData);

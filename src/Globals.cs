@@ -421,7 +421,7 @@ namespace BackgroundSwitcher
         public static string PopupLogFile => Local("PopupLog.txt");
         public static string FolderShuffledPicsFile => Local("FolderShuffledPics.xml");
         public static string GoogleMediaItemsCacheFile => Local("GoogleMediaItems.xml");
-        public static string VladUserTokenMapFile => Local(URLsAndKeys.VladUserTokensXML);
+        public static string VladUserTokenMapFile => Local("VladUserTokens.xml");
         public static string DropboxAuthFile => Local("DropboxAuth.xml");
         public static string UnsplashAuthFile => Local("UnsplashAuth.xml");
         public static string OneDriveAuthFile => Local("OneDriveAuth.xml");
