@@ -69,9 +69,10 @@ namespace BackgroundSwitcher
         }
 
         /// <summary>
-        /// True when the folder is gone afterwards. Without recursive only an empty folder goes.
+        /// True when the folder is gone afterwards. The folder goes with its contents (the callers
+        /// delete caches and picture folders that are full); recursive false takes only an empty one.
         /// </summary>
-        public static bool TryDeleteDirectory(string path, bool recursive = false)
+        public static bool TryDeleteDirectory(string path, bool recursive = true)
         {
             try
             {
