@@ -22,5 +22,10 @@ namespace BackgroundSwitcher
             this.Width = rhs.Width;
             this.Height = rhs.Height;
         }
+
+        public override string ToString()
+        {
+            return string.Format(System.Globalization.CultureInfo.CurrentCulture, Resources.NoDrawZoneFormatter, X, Y, Width, Height);
+        }
     }
 }
