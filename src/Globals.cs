@@ -65,6 +65,10 @@ namespace BackgroundSwitcher
                             BackgroundSwitcherSettings defaults = new BackgroundSwitcherSettings();
                             Save(defaults, SettingsFile, _root_name);
                             _settings = defaults;
+                            if (!File.Exists(StatusFile))
+                            {
+                                Save(Status, StatusFile, _root_name);
+                            }
                         }
                     }
                     return _settings;
