@@ -58,6 +58,12 @@ namespace BackgroundSwitcher
 
         public LastFmAccessToken LastFmAccessToken { get; private set; }
         public SmugMugOAuthInfo SmugMugAccessToken { get; private set; }
+
+        /// <summary>
+        /// Asked for by the dialogs of older versions; never set, since those modes cancel.
+        /// </summary>
+        public FacebookAccessToken FacebookAccessToken { get; private set; }
+        public InstagramAccessToken InstagramAccessToken { get; private set; }
         public string VladKeycode { get; private set; }
         public bool VladPremium { get; private set; }
 

@@ -187,6 +187,17 @@ namespace BackgroundSwitcher
         public string wallhaven_api_key;
         public List<PexelsPhotoSet> pexels_photo_sets = new List<PexelsPhotoSet>();
 
+        /// <summary>
+        /// Read only by the sources of older versions, which nothing registers (Facebook, 500px,
+        /// Instagram). Properties, so they are neither written to the file nor shown as settings.
+        /// </summary>
+        public FacebookAccessToken facebook_access_token { get; set; } = new FacebookAccessToken();
+        public List<FacebookPhotoSet> facebook_photo_sets { get; set; } = new List<FacebookPhotoSet>();
+        public bool fivehundredpx_order_by_votes { get; set; }
+        public List<FiveHundredPxPhotoSet> fivehundredpx_photo_sets { get; set; } = new List<FiveHundredPxPhotoSet>();
+        public InstagramAccessToken instagram_access_token { get; set; } = new InstagramAccessToken();
+        public List<InstagramSet> instagram_sets { get; set; } = new List<InstagramSet>();
+
         public static int CurrentSchemaVersion
         {
             get

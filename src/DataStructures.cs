@@ -132,6 +132,7 @@ namespace BackgroundSwitcher
         SpecificRelation,
         FriendsOnly,
         FamilyOnly,
+        UserPhotoStream,
     }
 
     public enum PhanfareImageSize

@@ -498,7 +498,7 @@ namespace BackgroundSwitcher
             //
             // _refresh_button
             //
-            this._refresh_button.Image = global::BackgroundSwitcher.Properties.Images.refresh;
+            this._refresh_button.Image = global::BackgroundSwitcher.Images.refresh;
             this._refresh_button.Location = new System.Drawing.Point(338, 0);
             this._refresh_button.Name = "_refresh_button";
             this._refresh_button.Size = new System.Drawing.Size(28, 24);

@@ -21,7 +21,7 @@ namespace BackgroundSwitcher
 
         #region Abstract Methods, Implementation
 
-        protected override void Initialise()
+        public override void Initialise()
         {
             _facebook = new Facebook(Globals.Settings.facebook_access_token, null);
         }
@@ -30,7 +30,7 @@ namespace BackgroundSwitcher
         /// Picks enabled photo sets in random order, collects their photos, tolerates failing sets
         /// as long as some photos arrive, then removes duplicates and shuffles the result.
         /// </summary>
-        protected override ArrayList GetPhotos()
+        public override ArrayList GetPhotos()
         {
             List<FacebookPhoto> returnValue = new List<FacebookPhoto>();
 
@@ -68,7 +68,7 @@ namespace BackgroundSwitcher
                     {
                         case FacebookSource.Mine:
                             {
-                                if (FacebookSetMode.RandomAlbum == photo_set.Mode)
+                                if (FacebookMode.Random == photo_set.Mode)
                                 {
                                     returnValue.AddRange(GetRandomPhotos(_facebook, _facebook.AccessToken.UserId));
                                 }
@@ -123,17 +123,17 @@ namespace BackgroundSwitcher
             return Utilities.ShuffleArrayList(temp);
         }
 
-        protected override void PreparePhoto(IPhoto iphoto)
+        public override void PreparePhoto(IPhoto iphoto)
         {
         }
 
-        protected override Size GetPhotoSize(IPhoto photo)
+        public override Size GetPhotoSize(IPhoto photo)
         {
             // Returning -1 by -1 marks the size as unknown until the picture is downloaded.
             return new Size(-1, -1);
         }
 
-        protected override string GetPhotoAuthor(IPhoto photo)
+        public override string GetPhotoAuthor(IPhoto photo)
         {
             return (photo as FacebookPhoto).OwnerName;
         }
@@ -154,7 +154,7 @@ namespace BackgroundSwitcher
         /// Returns false, and leaves the temporary file as it was, when the orientation is refused;
         /// otherwise the picture ends up in TempJpeg.
         /// </summary>
-        protected override bool DownloadFullSizePicture(IPhoto photo, Rectangle screen_size)
+        public override bool DownloadFullSizePicture(IPhoto photo, Rectangle screen_size)
         {
             // download the stream from facebook
             FacebookPhoto fb_photo = photo as FacebookPhoto;
@@ -199,7 +199,7 @@ namespace BackgroundSwitcher
         }
 
         // the download stream is returned as it is
-        protected override Stream DownloadThumbnailToStream(IPhoto iphoto)
+        public override Stream DownloadThumbnailToStream(IPhoto iphoto)
         {
             // Skipped pictures surface as FacebookException, which the base switcher treats as a
             // source failure.
@@ -212,7 +212,7 @@ namespace BackgroundSwitcher
         }
 
         // we have to produce a new stream for this entirely
-        protected override Stream DownloadQuarterScreenToStream(IPhoto iphoto)
+        public override Stream DownloadQuarterScreenToStream(IPhoto iphoto)
         {
             FacebookPhoto fb_photo = iphoto as FacebookPhoto;
             if (ShouldThisPictureBeSkipped(iphoto))

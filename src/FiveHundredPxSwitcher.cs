@@ -17,12 +17,12 @@ namespace BackgroundSwitcher
     /// </summary>
     private FiveHundredPx _500px;
 
-    protected override void Initialise()
+    public override void Initialise()
     {
       _500px = new FiveHundredPx(null);
     }
 
-    protected override ArrayList GetPhotos()
+    public override ArrayList GetPhotos()
     {
       List<FiveHundredPxPhoto> photos = new List<FiveHundredPxPhoto>();
 
@@ -99,18 +99,18 @@ namespace BackgroundSwitcher
       return Utilities.ShuffleArrayList(finalPhotos);
     }
 
-    protected override void PreparePhoto(IPhoto iphoto)
+    public override void PreparePhoto(IPhoto iphoto)
     {
     }
 
-    protected override Size GetPhotoSize(IPhoto iphoto)
+    public override Size GetPhotoSize(IPhoto iphoto)
     {
       FiveHundredPxPhoto photo = (FiveHundredPxPhoto)iphoto;
       // Either value may be -1 when the API gave no size.
       return new Size(photo.Width, photo.Height);
     }
 
-    protected override string GetPhotoAuthor(IPhoto iphoto)
+    public override string GetPhotoAuthor(IPhoto iphoto)
     {
       FiveHundredPxPhoto photo = (FiveHundredPxPhoto)iphoto;
       return photo.UserFullName;
@@ -126,7 +126,7 @@ namespace BackgroundSwitcher
       get { return Globals.FiveHundredPxQuarterScreenCacheFolder; }
     }
 
-    protected override bool DownloadFullSizePicture(IPhoto iphoto, Rectangle screen_size)
+    public override bool DownloadFullSizePicture(IPhoto iphoto, Rectangle screen_size)
     {
       FiveHundredPxPhoto photo = iphoto as FiveHundredPxPhoto;
 
@@ -136,7 +136,7 @@ namespace BackgroundSwitcher
       return true;
     }
 
-    protected override Stream DownloadThumbnailToStream(IPhoto iphoto)
+    public override Stream DownloadThumbnailToStream(IPhoto iphoto)
     {
       FiveHundredPxPhoto photo = iphoto as FiveHundredPxPhoto;
 
@@ -149,7 +149,7 @@ namespace BackgroundSwitcher
       return this.DownloadPictureToStream(photo.ThumbNail);
     }
 
-    protected override Stream DownloadQuarterScreenToStream(IPhoto iphoto)
+    public override Stream DownloadQuarterScreenToStream(IPhoto iphoto)
     {
       FiveHundredPxPhoto photo = iphoto as FiveHundredPxPhoto;
 

@@ -2823,6 +2823,12 @@ namespace BackgroundSwitcher {
             }
         }
         
+        internal static string PicasaModeSearchText {
+            get {
+                return ResourceManager.GetString("PicasaModeSearchText", resourceCulture);
+            }
+        }
+        
         internal static string PickAnAlbum {
             get {
                 return ResourceManager.GetString("PickAnAlbum", resourceCulture);

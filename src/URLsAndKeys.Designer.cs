@@ -199,12 +199,90 @@ namespace BackgroundSwitcher {
             }
         }
         
+        internal static string FacebookAuthURL {
+            get {
+                return ResourceManager.GetString("FacebookAuthURL", resourceCulture);
+            }
+        }
+        
+        internal static string FacebookBaseURL {
+            get {
+                return ResourceManager.GetString("FacebookBaseURL", resourceCulture);
+            }
+        }
+        
+        internal static string FacebookClientId {
+            get {
+                return ResourceManager.GetString("FacebookClientId", resourceCulture);
+            }
+        }
+        
+        internal static string FacebookExchangeSessionURL {
+            get {
+                return ResourceManager.GetString("FacebookExchangeSessionURL", resourceCulture);
+            }
+        }
+        
+        internal static string FacebookLoggedInURL {
+            get {
+                return ResourceManager.GetString("FacebookLoggedInURL", resourceCulture);
+            }
+        }
+        
+        internal static string FacebookSecret {
+            get {
+                return ResourceManager.GetString("FacebookSecret", resourceCulture);
+            }
+        }
+        
+        internal static string FacebookURL {
+            get {
+                return ResourceManager.GetString("FacebookURL", resourceCulture);
+            }
+        }
+        
+        internal static string FacebookUserInfoURL {
+            get {
+                return ResourceManager.GetString("FacebookUserInfoURL", resourceCulture);
+            }
+        }
+        
         /// <summary>
         ///   Looks up a localized string similar to FileListMap.xml.
         /// </summary>
         internal static string FileListMapXML {
             get {
                 return ResourceManager.GetString("FileListMapXML", resourceCulture);
+            }
+        }
+        
+        internal static string FiveHundredPxBaseURL {
+            get {
+                return ResourceManager.GetString("FiveHundredPxBaseURL", resourceCulture);
+            }
+        }
+        
+        internal static string FiveHundredPxConsumerKey {
+            get {
+                return ResourceManager.GetString("FiveHundredPxConsumerKey", resourceCulture);
+            }
+        }
+        
+        internal static string FiveHundredPxConsumerSecret {
+            get {
+                return ResourceManager.GetString("FiveHundredPxConsumerSecret", resourceCulture);
+            }
+        }
+        
+        internal static string FiveHundredPxPhotoBaseURL {
+            get {
+                return ResourceManager.GetString("FiveHundredPxPhotoBaseURL", resourceCulture);
+            }
+        }
+        
+        internal static string FiveHundredPxURL {
+            get {
+                return ResourceManager.GetString("FiveHundredPxURL", resourceCulture);
             }
         }
         
@@ -481,6 +559,36 @@ namespace BackgroundSwitcher {
             }
         }
         
+        internal static string InstagramAPIRootUrl {
+            get {
+                return ResourceManager.GetString("InstagramAPIRootUrl", resourceCulture);
+            }
+        }
+        
+        internal static string InstagramClientId {
+            get {
+                return ResourceManager.GetString("InstagramClientId", resourceCulture);
+            }
+        }
+        
+        internal static string InstagramOAuthUrl {
+            get {
+                return ResourceManager.GetString("InstagramOAuthUrl", resourceCulture);
+            }
+        }
+        
+        internal static string InstagramRedirectUrl {
+            get {
+                return ResourceManager.GetString("InstagramRedirectUrl", resourceCulture);
+            }
+        }
+        
+        internal static string InstagramUrl {
+            get {
+                return ResourceManager.GetString("InstagramUrl", resourceCulture);
+            }
+        }
+        
         /// <summary>
         ///   Looks up a localized string similar to https://api.ipify.org.
         /// </summary>
@@ -664,6 +772,12 @@ namespace BackgroundSwitcher {
         internal static string PexelsRootUrl {
             get {
                 return ResourceManager.GetString("PexelsRootUrl", resourceCulture);
+            }
+        }
+        
+        internal static string PhanfareUserURLLabel {
+            get {
+                return ResourceManager.GetString("PhanfareUserURLLabel", resourceCulture);
             }
         }
         
