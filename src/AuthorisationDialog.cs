@@ -277,6 +277,17 @@ namespace BackgroundSwitcher
                         SmugMugAccessToken = smugmug.OAuthGetAccess(_request_token, _request_secret, code);
                         signed_in = !SmugMugAccessToken.IsEmpty();
                     }
+                    if (signed_in)
+                    {
+                        // The account's own albums are listed by its nickname, which the token
+                        // exchange does not give.
+                        using (SmugMug smugmug = new SmugMug(SmugMugAccessToken, Proxy))
+                        {
+                            Triple<string, string, string> user = smugmug.GetUserInfo();
+                            SmugMugAccessToken.Name = user.First;
+                            SmugMugAccessToken.Nickname = user.Second;
+                        }
+                    }
                     break;
             }
             if (!signed_in)
