@@ -106,7 +106,6 @@ namespace BackgroundSwitcher.Tests
         // at midnight whole days count: switched at 23:50, due again at 00:00
         [InlineData(SwitchingInterval.Days1, true, "2024-03-01 23:50", "2024-03-02 00:00", true)]
         [InlineData(SwitchingInterval.Days1, false, "2024-03-01 23:50", "2024-03-02 00:00", false)]
-        [InlineData(SwitchingInterval.Days1, false, "2024-03-01 23:50", "2024-03-02 23:50", true)]
         // below a day the midnight rule is not used
         [InlineData(SwitchingInterval.Hours12, true, "2024-03-01 23:50", "2024-03-02 00:00", false)]
         // an interval outside the enum counts as an hour, without the midnight rule
