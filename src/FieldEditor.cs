@@ -13,8 +13,8 @@ namespace BackgroundSwitcher
     /// The settings dialog's one generic editor: a row for each public instance field of a simple
     /// type (bool, number, string, enum, DateTime, Color, Font, and List&lt;string&gt; as lines) of
     /// the object it is given. Edits go straight into that object, so callers hand it a copy. Text
-    /// is converted with the field type's TypeConverter when its box is validated; text that does
-    /// not convert is refused, the box shows the field's value again and the field keeps it.
+    /// is converted with the field type's TypeConverter when its changed box is validated; text
+    /// that does not convert is refused, the box shows the field's value again and the field keeps it.
     /// </summary>
     public class FieldEditor : Panel
     {
@@ -111,10 +111,17 @@ namespace BackgroundSwitcher
                 box.ScrollBars = ScrollBars.Vertical;
                 box.Height = 60;
             }
+            // The box remembers the text it last showed: one the user left alone writes nothing,
+            // so a field that another dialog changed meanwhile (Flickr's tags) keeps that value.
+            box.Tag = box.Text;
             box.Validating += (sender, e) =>
             {
-                SetText(field, box.Text);
+                if (box.Text != (string)box.Tag)
+                {
+                    SetText(field, box.Text);
+                }
                 box.Text = GetText(field);
+                box.Tag = box.Text;
             };
             return box;
         }
