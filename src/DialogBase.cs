@@ -12,6 +12,7 @@ namespace BackgroundSwitcher
     public class DialogBase : Form
     {
         private ToolTip _tooltip = new ToolTip();
+        private bool _loaded;
 
         public DialogBase()
         {
@@ -73,6 +74,26 @@ namespace BackgroundSwitcher
         {
             Size size = TextRenderer.MeasureText(label.Text, label.Font, new Size(label.Width - label.Padding.Horizontal, int.MaxValue), TextFormatFlags.WordBreak);
             label.Height = size.Height + label.Padding.Vertical;
+        }
+
+        /// <summary>
+        /// Windows makes the active window the owner of a dialog shown without one; Mono does
+        /// not, and would not centre it. The newest visible window that is not still loading (a
+        /// dialog asking for a sign-in while it loads is not placed yet) becomes the owner here.
+        /// </summary>
+        protected override void OnLoad(EventArgs e)
+        {
+            for (int i = Application.OpenForms.Count - 1; i >= 0 && Owner == null; i--)
+            {
+                Form form = Application.OpenForms[i];
+                DialogBase dialog = form as DialogBase;
+                if (form != this && form.Visible && (dialog == null || dialog._loaded))
+                {
+                    Owner = form;
+                }
+            }
+            base.OnLoad(e);
+            _loaded = true;
         }
 
         protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
