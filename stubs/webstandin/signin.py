@@ -19,7 +19,7 @@ _lock = threading.Lock()
 def add_arguments(parser):
     if parser.get_default("token_lifetime") is None:    # several handlers share the option
         parser.add_argument("--token-lifetime", type=int, default=4 * 3600,
-                            help="seconds an access token of Dropbox, Unsplash or OneDrive lasts")
+                            help="seconds an access token of a service signing in through signin.py lasts")
 
 
 def _update(service, change, save=True):
@@ -60,7 +60,10 @@ def authorise_page(request, service, title):
 def token(request, service):
     """(status, reply) for a token request: new tokens for a code (used once), or a new access token
     for a refresh token; reply["user"] names the account."""
+    lifetime = core.CONFIG["args"].token_lifetime
+
     def change(data):
+        data["access"] = {k: v for k, v in data["access"].items() if time.time() - v["issued"] < lifetime}
         grant = request.arg("grant_type")
         if grant == "authorization_code":
             user = data["codes"].pop(request.arg("code") or "", None)
@@ -76,7 +79,7 @@ def token(request, service):
             return 400, {"error": "invalid_grant", "error_description": "The code or refresh token is not valid."}
         access = service + "-a-" + secrets.token_hex(16)
         data["access"][access] = {"user": user, "issued": time.time()}
-        reply = {"access_token": access, "token_type": "bearer", "expires_in": core.CONFIG["args"].token_lifetime, "user": user}
+        reply = {"access_token": access, "token_type": "bearer", "expires_in": lifetime, "user": user}
         if grant == "authorization_code":
             reply["refresh_token"] = refresh
         return 200, reply

@@ -41,7 +41,7 @@ def _entry(folder, photo=None):
     return entry
 
 
-def _list(request, path, offset, limit):
+def _list(path, offset, limit):
     folder = drive.find(path)
     if folder is None:
         return _error(409, "path/not_found")
@@ -66,13 +66,13 @@ def handle(request):
     if request.host == "api.dropboxapi.com":
         args = request.json() or {}
         if request.path == "/2/files/list_folder":
-            return _list(request, args.get("path", ""), 0, args.get("limit"))
+            return _list(args.get("path", ""), 0, args.get("limit"))
         if request.path == "/2/files/list_folder/continue":
             try:
                 path, offset, limit = json.loads(base64.urlsafe_b64decode(args.get("cursor", "").encode()))
             except ValueError:
                 return _error(409, "reset")
-            return _list(request, path, offset, limit)
+            return _list(path, offset, limit)
         return None
     try:
         args = json.loads(request.headers.get("Dropbox-API-Arg") or "{}")
