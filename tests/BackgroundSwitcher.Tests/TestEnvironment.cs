@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
 
@@ -79,6 +80,22 @@ namespace BackgroundSwitcher.Tests
             connection.proxy_address = "127.0.0.1";
             connection.proxy_port = StandInPort().ToString();
             Globals.ConnectionSettings = connection;
+        }
+
+        /// <summary>The code that a stand-in sign-in page (stubs/webstandin/signin.py) shows at url.</summary>
+        public static string SignInCode(string url)
+        {
+            string page = WebConnection.ResponseToString(WebConnection.MakeRequest(url, null));
+            return Regex.Match(page, "id=\"code\">([^<]+)<").Groups[1].Value;
+        }
+
+        /// <summary>Expires every access token that the stand-in's sign-in of service has issued so far.</summary>
+        public static void ExpireTokens(string service)
+        {
+            string path = Path.Combine(StandInState, "signin", service + ".expire");
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllText(path, "");
+            File.SetLastWriteTimeUtc(path, DateTime.UtcNow);
         }
     }
 }
