@@ -78,18 +78,18 @@ namespace BackgroundSwitcher
 
         /// <summary>
         /// Windows makes the active window the owner of a dialog shown without one; Mono does
-        /// not, and would not centre it. The newest visible window that is not still loading (a
+        /// not, and would not centre it. The newest visible dialog that is not still loading (a
         /// dialog asking for a sign-in while it loads is not placed yet) becomes the owner here.
+        /// The program's hidden windows are not dialogs: a window they owned would stay hidden.
         /// </summary>
         protected override void OnLoad(EventArgs e)
         {
             for (int i = Application.OpenForms.Count - 1; i >= 0 && Owner == null; i--)
             {
-                Form form = Application.OpenForms[i];
-                DialogBase dialog = form as DialogBase;
-                if (form != this && form.Visible && (dialog == null || dialog._loaded))
+                DialogBase dialog = Application.OpenForms[i] as DialogBase;
+                if (dialog != null && dialog != this && dialog.Visible && dialog._loaded)
                 {
-                    Owner = form;
+                    Owner = dialog;
                 }
             }
             base.OnLoad(e);
