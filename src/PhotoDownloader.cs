@@ -56,6 +56,11 @@ namespace BackgroundSwitcher
                         string part_file = file_name + ".part";
                         using (Stream picture = _download_delegate(photo))
                         {
+                            // A source may hand its stream back positioned at its end.
+                            if (picture.CanSeek)
+                            {
+                                picture.Position = 0;
+                            }
                             using (FileStream file = File.Create(part_file))
                             {
                                 picture.CopyTo(file);
