@@ -291,7 +291,7 @@ namespace BackgroundSwitcher
                                     }
                                 }
                             }
-                            else if (Globals.Settings.multi_monitor_mode == MultiMonitorMode.SpectrumAcrossAll)
+                            else if ((Globals.Settings.multi_monitor_mode == MultiMonitorMode.SpectrumAcrossAll) || (Globals.Settings.multi_monitor_mode == MultiMonitorMode.SameImageForAll))
                             {
                                 using (Image i2 = ImageUtilities.GetImageFromFile(BackgroundPictures.Current.Pictures[0]))
                                 {
