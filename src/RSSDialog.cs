@@ -227,7 +227,7 @@ namespace BackgroundSwitcher {
       // _ok_button
       // 
       _ok_button.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
-      _ok_button.DialogResult = DialogResult.OK;
+      // No DialogResult on OK: the handler sets it once the feed checks out (Mono would close at once).
       _ok_button.FlatStyle = FlatStyle.System;
       _ok_button.Location = new Point(363, 136);
       _ok_button.Name = "_ok_button";
