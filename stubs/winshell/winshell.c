@@ -14,12 +14,15 @@
  *   mail.log       MAPISendMail: "<time>\tsubject\t<text>", "<time>\tbody\t<text>",
  *                  "<time>\tattachment\t<path>" lines, then "<time>\tsent"
  * Texts are UTF-8 with newlines written as \n and tabs as spaces. Hot keys register, window
- * messages get ids, and the rest answers as Windows does with no shell running (0, FALSE, NULL).
+ * messages get ids, a running copy's hidden window is found and sent requests through X
+ * (FindWindowW, SendMessageW), and the rest answers as Windows does with no shell running (0, FALSE,
+ * NULL).
  *
  * Windows types: BOOL, UINT, DWORD and ULONG are 32 bits; handles, WPARAM and LPARAM are
  * pointer-sized; WCHAR strings arrive as UTF-16 (uint16_t, not wchar_t). The file I/O here must
  * not leave errno set (Mono's SetLastError reads it after the call), so errno is 0 on return.
  */
+#include <dlfcn.h>
 #include <errno.h>
 #include <stdint.h>
 #include <stdio.h>
@@ -423,12 +426,58 @@ BOOL GetLastInputInfo(LASTINPUTINFO *info)
     return 1;
 }
 
-/* Mono's windows are not Win32 windows: there is no window to find, foreground or message. */
+/*
+ * Another copy of the program finds the running one's hidden window by its title and sends it a request
+ * (Program.cs, already_running_behaviour). Mono's windows are X windows, so FindWindowW looks for a
+ * top-level X window with that name and returns its child, the window that Mono hands out as the form's
+ * Handle; SendMessageW gives the message to that window as the X client message that Mono's own
+ * PostMessage uses (type "_SWF_PostMessageAtom", data hwnd, msg, wparam, lparam), which Mono dispatches
+ * to the form's WndProc. It does not wait for an answer and returns 0. libX11 is loaded when first
+ * needed; without a display there is no window. Windows by class (the desktop's) are not there.
+ */
+static void *x11(const char *name)
+{
+    static void *lib;
+    if (lib == NULL && (lib = dlopen("libX11.so.6", RTLD_LAZY)) == NULL)
+        return NULL;
+    return dlsym(lib, name);
+}
+
 void *FindWindowW(const WCHAR *class_name, const WCHAR *window_name)
 {
-    (void)class_name;
-    (void)window_name;
-    return NULL;
+    void *(*open)(const char *) = x11("XOpenDisplay");
+    int (*tree)(void *, unsigned long, unsigned long *, unsigned long *, unsigned long **, unsigned int *) = x11("XQueryTree");
+    int (*fetch)(void *, unsigned long, char **) = x11("XFetchName");
+    int (*xfree)(void *) = x11("XFree");
+    int (*close)(void *) = x11("XCloseDisplay");
+    unsigned long root, parent, *top = NULL, *children = NULL, found = 0;
+    unsigned int count = 0, n;
+    char *title, *name;
+    void *display;
+
+    if (class_name != NULL || window_name == NULL || open == NULL || (display = open(NULL)) == NULL)
+        return NULL;
+    title = utf16_to_utf8(window_name, 256);
+    if (tree(display, ((unsigned long (*)(void *))x11("XDefaultRootWindow"))(display), &root, &parent, &top, &count))
+    {
+        for (unsigned int i = 0; i < count && found == 0; i++)
+        {
+            if (fetch(display, top[i], &name) && name != NULL)
+            {
+                if (strcmp(name, title) == 0)
+                    found = tree(display, top[i], &root, &parent, &children, &n) && n > 0 ? children[0] : top[i];
+                xfree(name);
+            }
+        }
+        if (children != NULL)
+            xfree(children);
+        if (top != NULL)
+            xfree(top);
+    }
+    free(title);
+    close(display);
+    errno = 0;
+    return (void *)found;
 }
 
 void *FindWindowExW(void *parent, void *child_after, const WCHAR *class_name, const WCHAR *window_name)
@@ -442,10 +491,26 @@ void *FindWindowExW(void *parent, void *child_after, const WCHAR *class_name, co
 
 intptr_t SendMessageW(void *hwnd, UINT msg, uintptr_t wparam, intptr_t lparam)
 {
-    (void)hwnd;
-    (void)msg;
-    (void)wparam;
-    (void)lparam;
+    void *(*open)(const char *) = x11("XOpenDisplay");
+    void *display;
+    /* XClientMessageEvent in an XEvent-sized buffer: type, serial, send_event, display, window,
+       message_type, format, data.l[5]. */
+    struct { int type; unsigned long serial; int send_event; void *display; unsigned long window;
+             unsigned long message_type; int format; long l[5]; long pad[12]; } event = { 0 };
+
+    if (hwnd == NULL || open == NULL || (display = open(NULL)) == NULL)
+        return 0;
+    event.type = 33; /* ClientMessage */
+    event.window = (unsigned long)hwnd;
+    event.message_type = ((unsigned long (*)(void *, const char *, int))x11("XInternAtom"))(display, "_SWF_PostMessageAtom", 0);
+    event.format = 32;
+    event.l[0] = (long)hwnd;
+    event.l[1] = msg;
+    event.l[2] = (long)wparam;
+    event.l[3] = lparam;
+    ((int (*)(void *, unsigned long, int, long, void *))x11("XSendEvent"))(display, (unsigned long)hwnd, 0, 0, &event);
+    ((int (*)(void *))x11("XCloseDisplay"))(display);
+    errno = 0;
     return 0;
 }
 
