@@ -113,6 +113,17 @@ def page(items, page_number, per_page):
     return items[start:start + per_page], pages
 
 
+def page_size(per_page, default, maximum):
+    """A service's page size: the one asked for (default when absent, at most maximum), cut to the
+    number in STATE/page_size when that file exists, so that a few pictures fill several pages."""
+    size = min(maximum, int(per_page)) if str(per_page or "").isdigit() and int(per_page) > 0 else default
+    try:
+        with open(os.path.join(core.CONFIG["state"], "page_size")) as f:
+            return max(1, min(size, int(f.read().strip())))
+    except (OSError, ValueError):
+        return size
+
+
 def image_bytes(photo, width=None, height=None, crop=False):
     """The picture's bytes, resized (fit or crop) when a size smaller than the picture is asked."""
     w, h = photo.fit(width, height, crop)
