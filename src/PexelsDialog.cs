@@ -202,8 +202,7 @@ namespace BackgroundSwitcher
             }
             else
             {
-                // The OK button's designer DialogResult would close the form, so None keeps it
-                // open after a validation message.
+                // None keeps the form open after a validation message.
                 DialogResult = DialogResult.None;
             }
         }

@@ -153,8 +153,7 @@ namespace BackgroundSwitcher {
         }
       } catch (Exception error) {
         MessageBox.Show(string.Format(CultureInfo.CurrentCulture, Resources.FailedToValidateFeedMessage, Environment.NewLine, error.Message), Resources.ApplicationTitle, MessageBoxButtons.OK, MessageBoxIcon.Hand);
-        // The button's own DialogResult is OK, so it must be cleared to keep the dialog open after
-        // a failed check.
+        // None keeps the dialog open after a failed check.
         DialogResult = DialogResult.None;
         return;
       } finally {
