@@ -171,7 +171,6 @@ namespace BackgroundSwitcher
             else
             {
                 MessageBox.Show(Resources.BackgroundSelectorChooseAPicture, Resources.ApplicationTitle, MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                // The OK button carries DialogResult.OK from the designer. Resetting the result to
                 // None keeps the dialog open.
                 DialogResult = DialogResult.None;
             }

@@ -288,8 +288,7 @@ namespace BackgroundSwitcher
     {
       if (_source_combo.SelectedIndex == 2 || _source_combo.SelectedIndex == 3)
       {
-        // An album source needs an id. DialogResult.None overrides the OK button's own
-        // DialogResult and keeps the dialog open.
+        // An album source needs an id. DialogResult.None keeps the dialog open.
         if (string.IsNullOrEmpty(_albumId))
         {
           MessageBox.Show(Resources.PickAnAlbum, Resources.ApplicationTitle, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
@@ -423,7 +422,6 @@ namespace BackgroundSwitcher
       // _ok_button
       // 
       this._ok_button.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
-      this._ok_button.DialogResult = System.Windows.Forms.DialogResult.OK;
       this._ok_button.FlatStyle = System.Windows.Forms.FlatStyle.System;
       this._ok_button.Location = new System.Drawing.Point(254, 124);
       this._ok_button.Name = "_ok_button";

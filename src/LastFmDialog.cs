@@ -170,7 +170,7 @@ namespace BackgroundSwitcher
             }
             else
             {
-                // None keeps the dialog open even though the button's own DialogResult is OK.
+                // None keeps the dialog open.
                 this.DialogResult = DialogResult.None;
             }
         }
@@ -261,7 +261,6 @@ namespace BackgroundSwitcher
             // _ok_button
             // 
             this._ok_button.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
-            this._ok_button.DialogResult = System.Windows.Forms.DialogResult.OK;
             this._ok_button.FlatStyle = System.Windows.Forms.FlatStyle.System;
             this._ok_button.Location = new System.Drawing.Point(254, 66);
             this._ok_button.Name = "_ok_button";

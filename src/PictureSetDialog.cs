@@ -272,13 +272,14 @@ namespace BackgroundSwitcher
             {
                 MessageBox.Show(string.Format(CultureInfo.CurrentCulture, Resources.PictureSetDuplicatesWarning, Environment.NewLine),
                                 Resources.ApplicationTitle, MessageBoxButtons.OK, MessageBoxIcon.Error);
-                // Keeps the dialog open despite the button's OK result, so the user can rename.
+                // Keeps the dialog open, so the user can rename.
                 DialogResult = DialogResult.None;
             }
             else
             {
                 // Sets are returned in ordinal name order.
                 PictureLists.Sort(PicturesList.PicturesListSorter);
+                DialogResult = DialogResult.OK;
             }
         }
 
@@ -408,7 +409,6 @@ namespace BackgroundSwitcher
             // _ok_button
             // 
             this._ok_button.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
-            this._ok_button.DialogResult = System.Windows.Forms.DialogResult.OK;
             this._ok_button.FlatStyle = System.Windows.Forms.FlatStyle.System;
             this._ok_button.Location = new System.Drawing.Point(181, 200);
             this._ok_button.Name = "_ok_button";

@@ -224,7 +224,7 @@ namespace BackgroundSwitcher {
                 }
                 DialogResult = DialogResult.OK;
             } else {
-                // None keeps the dialog open even though the button's own DialogResult is OK.
+                // None keeps the dialog open.
                 DialogResult = DialogResult.None;
             }
         }
@@ -440,7 +440,6 @@ namespace BackgroundSwitcher {
             // _ok_button
             // 
             this._ok_button.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
-            this._ok_button.DialogResult = DialogResult.OK;
             this._ok_button.FlatStyle = FlatStyle.System;
             this._ok_button.Location = new Point(259, 122);
             this._ok_button.Name = "_ok_button";

@@ -39,7 +39,6 @@ namespace BackgroundSwitcher
       // _ok_button
       //
       this._ok_button.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
-      this._ok_button.DialogResult = System.Windows.Forms.DialogResult.OK;
       this._ok_button.FlatStyle = System.Windows.Forms.FlatStyle.System;
       this._ok_button.Location = new System.Drawing.Point(420, 278);
       this._ok_button.Name = "_ok_button";

@@ -108,8 +108,7 @@ namespace BackgroundSwitcher
       }
 
     /// <summary>
-    /// Also handles the OK button. With nothing selected, DialogResult None keeps the dialog open
-    /// even though the button's own result is OK.
+    /// Also handles the OK button. With nothing selected, DialogResult None keeps the dialog open.
     /// </summary>
     private void _thumbnail_list_DoubleClick(object sender, EventArgs e)
       {

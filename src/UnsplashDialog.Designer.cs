@@ -102,7 +102,6 @@ namespace BackgroundSwitcher
             // _ok_button
             // 
             _ok_button.Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right;
-            _ok_button.DialogResult = System.Windows.Forms.DialogResult.OK;
             _ok_button.FlatStyle = System.Windows.Forms.FlatStyle.System;
             _ok_button.Location = new System.Drawing.Point(254, 209);
             _ok_button.Name = "_ok_button";

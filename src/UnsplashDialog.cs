@@ -355,8 +355,7 @@ namespace BackgroundSwitcher
             }
             else
             {
-                // The OK button has DialogResult.OK set in the designer, so this is what keeps the
-                // dialog open after a failed check.
+                // None keeps the dialog open after a failed check.
                 DialogResult = DialogResult.None;
             }
         }
