@@ -109,7 +109,8 @@ namespace BackgroundSwitcher
         /// Texts are set here rather than once, so that a changed language or a found update shows
         /// after the settings dialog. While busy only Exit, Help and pausing stay enabled: they
         /// never clash with the running action. Cancel shows only while an action can be or is
-        /// being cancelled.
+        /// being cancelled. Twitter has no text among the resources (URLsAndKeys.Twitter is its
+        /// address): the service's name is not translated.
         /// </summary>
         public void RefreshMenuAndIcon()
         {
@@ -123,7 +124,7 @@ namespace BackgroundSwitcher
                     Resources.TrayMenuSettings, Resources.TrayMenuExit, Resources.TrayMenuNext, Resources.TrayMenuPrevious,
                     Resources.TrayMenuClear, paused ? Resources.TrayMenuResume : Resources.TrayMenuPause, Resources.TrayMenuSave,
                     update ? Resources.TrayMenuGetNewVersion : Resources.TrayMenuCheckForUpdates, Resources.TrayMenuGoto,
-                    Resources.TrayMenuGotoPrevious, Resources.TrayMenuSendToEmail, URLsAndKeys.Twitter, Resources.TrayMenuRedraw,
+                    Resources.TrayMenuGotoPrevious, Resources.TrayMenuSendToEmail, "Twitter...", Resources.TrayMenuRedraw,
                     Resources.TrayMenuHelp, Resources.Cancel, Resources.TrayMenuBrowseDownloadedPictures, Resources.TrayMenuShuffle,
                     Resources.TrayMenuNeverShowAgain };
 
