@@ -144,7 +144,9 @@ namespace BackgroundSwitcher
 
             // The saved size is applied before centring so that CenterToScreen uses the final
             // size.
-            Size = Globals.BackgroundSelectorDialogSize;
+            // Until a size is saved it is 0x0, which Windows raises to the minimum; Mono does not.
+            if (Globals.BackgroundSelectorDialogSize.Width > 0)
+                Size = Globals.BackgroundSelectorDialogSize;
 
             // With nothing selected, OK is refused below, so callers that get DialogResult.OK
             // always find at least one index in SelectedPictures.

@@ -44,7 +44,9 @@ namespace BackgroundSwitcher
       // layout can never be shrunk below it.
       this.MinimumSize = this.Size;
 
-      this.Size = Globals.ThumbnailSelectorDialogSize;
+      // Until a size is saved it is 0x0, which Windows raises to the minimum; Mono does not.
+      if (Globals.ThumbnailSelectorDialogSize.Width > 0)
+        this.Size = Globals.ThumbnailSelectorDialogSize;
       this.CenterToScreen();
 
       // Scaled for DPI but capped at 256, the largest size ImageList accepts; 120 at 250% would be
