@@ -60,16 +60,7 @@ namespace BackgroundSwitcher
         {
             try
             {
-                using (HttpWebResponse response = WebConnection.MakeRequest(url, null))
-                {
-                    using (Stream response_stream = response.GetResponseStream())
-                    {
-                        MemoryStream picture = new MemoryStream();
-                        response_stream.CopyTo(picture);
-                        picture.Position = 0;
-                        return picture;
-                    }
-                }
+                return WebConnection.ResponseToStream(WebConnection.MakeRequest(url, null));
             }
             catch (Exception ex)
             {
@@ -112,18 +103,13 @@ namespace BackgroundSwitcher
 
         /// <summary>
         /// Returns the picture as a JPEG in a new MemoryStream, turned upright by its EXIF
-        /// orientation (tag 0x0112) when the auto_rotate_images setting is on. The given stream is
-        /// only read.
+        /// orientation (tag 0x0112) when the auto_rotate_images setting is on (GetImageFromStream
+        /// does that). The given stream is only read.
         /// </summary>
         protected static Stream AutoRotateImageFromStream(Stream stream)
         {
             using (Image image = ImageUtilities.GetImageFromStream(stream))
             {
-                if (Globals.Settings.auto_rotate_images)
-                {
-                    ImageUtilities.AutoMagicallyRotateImage(image);
-                }
-
                 MemoryStream rotated = new MemoryStream();
                 ImageUtilities.SaveImage(image, rotated, ImageFormat.Jpeg);
                 rotated.Position = 0;
