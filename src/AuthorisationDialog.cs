@@ -3,15 +3,16 @@ using System.Drawing;
 using System.Globalization;
 using System.Net;
 using System.Windows.Forms;
+using BackgroundSwitcher.Providers.OneDrive;
 
 namespace BackgroundSwitcher
 {
     /// <summary>
     /// Signs in to one service. For the OAuth services the Authorise button fetches the sign-in
     /// address, shows it (so it can be copied) and opens it; the user then pastes the code or
-    /// verifier the service shows and presses OK, which exchanges it for a token. Dropbox, Google
-    /// and Unsplash tokens go into their stores; the Last.fm and SmugMug tokens and the Vladstudio
-    /// keycode are read from this dialog's properties. Vladstudio signs in with e-mail and password.
+    /// verifier the service shows and presses OK, which exchanges it for a token. Dropbox, Google,
+    /// Unsplash and OneDrive tokens go into their stores; the Last.fm, SmugMug and Flickr tokens
+    /// and the Vladstudio keycode are read from this dialog's properties. Vladstudio signs in with e-mail and password.
     /// Cancel, or a sign-in that fails, leaves everything as it was.
     /// </summary>
     public class AuthorisationDialog : DialogBase
@@ -25,12 +26,14 @@ namespace BackgroundSwitcher
             Instagram,
             LastFm,
             Unsplash,
-            SmugMug
+            SmugMug,
+            Flickr,
+            OneDrive
         }
 
         /// <summary>
         /// The Last.fm token or the SmugMug request token that the Authorise step got, and the
-        /// SmugMug request secret. OK exchanges them for the access token.
+        /// SmugMug or Flickr request secret. OK exchanges them for the access token.
         /// </summary>
         private string _request_token;
         private string _request_secret;
@@ -58,6 +61,7 @@ namespace BackgroundSwitcher
 
         public LastFmAccessToken LastFmAccessToken { get; private set; }
         public SmugMugOAuthInfo SmugMugAccessToken { get; private set; }
+        public FlickrOAuthInfo FlickrAccessToken { get; private set; }
 
         /// <summary>
         /// Asked for by the dialogs of older versions; never set, since those modes cancel.
@@ -107,7 +111,7 @@ namespace BackgroundSwitcher
             bool vlad = Mode == ActiveMode.Vlad;
             Text = Resources.Authorisation;
             SetTextAndTooltip(_description_label, vlad ? Resources.EnterLoginCredentialsEmailPass : Resources.OauthDescription, null);
-            SetTextAndTooltip(_authorise_button, Resources.AuthAuthoriseButtonText, Resources.AuthAuthoriseButtonTooltip);
+            SetTextAndTooltip(_authorise_button, Resources.AuthAuthoriseButtonText, Mode == ActiveMode.Flickr ? Resources.FlickrAuthorisationButtonTooltip : Resources.AuthAuthoriseButtonTooltip);
             SetTextAndTooltip(_code_label, Resources.AuthLabel, null);
             SetTextAndTooltip(_email_label, Resources.EmailLabel, null);
             SetTextAndTooltip(_password_label, Resources.Password, null);
@@ -194,6 +198,15 @@ namespace BackgroundSwitcher
                         _request_token = fm.GetAuthToken();
                         return fm.GetLoginUrl() + "&token=" + Uri.EscapeDataString(_request_token);
                     }
+                case ActiveMode.Flickr:
+                    using (Flickr flickr = new Flickr(Proxy))
+                    {
+                        Pair<string, string> login = flickr.OAuthGetLoginURL();
+                        _request_secret = login.Second;
+                        return login.First;
+                    }
+                case ActiveMode.OneDrive:
+                    return new OneDrive(null, Proxy).GetAuthUrl();
                 default:
                     using (SmugMug smugmug = new SmugMug(null, Proxy))
                     {
@@ -269,6 +282,25 @@ namespace BackgroundSwitcher
                     {
                         LastFmAccessToken = fm.GetSession(code);
                         signed_in = LastFmAccessToken.IsSet;
+                    }
+                    break;
+                case ActiveMode.Flickr:
+                    // The parameters the browser ends at (oauth_token, oauth_verifier), also when
+                    // the whole address is pasted.
+                    using (Flickr flickr = new Flickr(Proxy))
+                    {
+                        FlickrAccessToken = flickr.OAuthGetAccess(code.Substring(code.IndexOf('?') + 1), _request_secret);
+                        signed_in = !FlickrAccessToken.IsEmpty();
+                    }
+                    break;
+                case ActiveMode.OneDrive:
+                    {
+                        OneDriveAccessToken token = new OneDrive(null, Proxy).GetTokenFromCode(code);
+                        signed_in = !token.IsEmpty();
+                        if (signed_in)
+                        {
+                            OneDriveAuthStorer.Token = token;
+                        }
                     }
                     break;
                 default:

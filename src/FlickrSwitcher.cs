@@ -208,7 +208,7 @@ namespace BackgroundSwitcher
                                 photos.AddRange(_flickr.GetFavouritePhotos(self_id, maximum_pictures_allowed_per_call));
                                 break;
                             case FlickrMeSearchMode.Text:
-                                photos.AddRange(_flickr.SearchPhotos(maximum_pictures_allowed_per_call, self_id, choice.flickr_me_text, null, choice.flickr_tag_mode, Globals.Settings.flickr_sort_mode));
+                                photos.AddRange(_flickr.SearchPhotos(maximum_pictures_allowed_per_call, self_id, null, choice.flickr_me_text, choice.flickr_tag_mode, Globals.Settings.flickr_sort_mode));
                                 break;
                             case FlickrMeSearchMode.Contacts:
                                 photos.AddRange(_flickr.GetContactsPhotos(self_id));

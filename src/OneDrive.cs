@@ -52,16 +52,41 @@ namespace BackgroundSwitcher.Providers.OneDrive
         #region Methods
 
         /// <summary>
+        /// The sign-in page, where the user allows the program and is given a code for
+        /// GetTokenFromCode.
+        /// </summary>
+        public string GetAuthUrl()
+        {
+            return string.Format(CultureInfo.InvariantCulture, URLsAndKeys.OneDriveOAuthUrl, URLsAndKeys.OneDriveConsumerKey, Uri.EscapeDataString(URLsAndKeys.OneDriveCallbackURL));
+        }
+
+        /// <summary>
+        /// Exchanges the code from the sign-in page for the access and refresh tokens.
+        /// </summary>
+        public OneDriveAccessToken GetTokenFromCode(string code)
+        {
+            return GetToken("code=" + Uri.EscapeDataString(code) + "&grant_type=authorization_code", null);
+        }
+
+        /// <summary>
         /// Exchanges the refresh token for a new access token. The service may hand out a new
         /// refresh token too; otherwise the old one is kept.
         /// </summary>
         public OneDriveAccessToken GetRefreshToken(OneDriveAccessToken token)
         {
+            return GetToken("refresh_token=" + Uri.EscapeDataString(token.RefreshToken ?? string.Empty) + "&grant_type=refresh_token", token.RefreshToken);
+        }
+
+        /// <summary>
+        /// Posts one grant to the token service; refresh_token is kept when the reply has none.
+        /// </summary>
+        private OneDriveAccessToken GetToken(string grant, string refresh_token)
+        {
             string body = string.Format(CultureInfo.InvariantCulture,
-                "client_id={0}&client_secret={1}&refresh_token={2}&grant_type=refresh_token&redirect_uri={3}",
+                "client_id={0}&client_secret={1}&{2}&redirect_uri={3}",
                 Uri.EscapeDataString(URLsAndKeys.OneDriveConsumerKey ?? string.Empty),
                 Uri.EscapeDataString(URLsAndKeys.OneDriveConsumerSecret ?? string.Empty),
-                Uri.EscapeDataString(token.RefreshToken ?? string.Empty),
+                grant,
                 Uri.EscapeDataString(URLsAndKeys.OneDriveCallbackURL ?? string.Empty));
 
             JsonObject reply;
@@ -94,7 +119,7 @@ namespace BackgroundSwitcher.Providers.OneDrive
             return new OneDriveAccessToken
             {
                 AccessToken = access_token,
-                RefreshToken = GetString(reply, "refresh_token") ?? token.RefreshToken
+                RefreshToken = GetString(reply, "refresh_token") ?? refresh_token
             };
         }
 

@@ -101,8 +101,9 @@ class Service:
         return core.Response(200, "oauth_callback_confirmed=true&oauth_token=%s&oauth_token_secret=%s" % (token, secret),
                              "application/x-www-form-urlencoded")
 
-    def authorise_page(self, request, user, service_title):
-        """The page the user is sent to: it signs in as user and shows the verifier to copy."""
+    def authorise_page(self, request, user, service_title, query=False):
+        """The page the user is sent to: it signs in as user and shows the verifier to copy, or with
+        query the parameters the browser would end at on the callback (oauth_token, oauth_verifier)."""
         entry = self._load()["request"].get(request.arg("oauth_token") or "")
         if entry is None:
             return core.html("<html><body><h1>%s</h1><p>This sign-in link is unknown or has expired.</p>"
@@ -110,7 +111,8 @@ class Service:
         return core.html("<html><head><title>%s</title></head><body><h1>%s</h1><p>Signed in as <b>%s</b>. "
                          "Background Switcher may now read your photos.</p><p>Copy this verification code into the "
                          "program:</p><p><code id=\"code\">%s</code></p></body></html>"
-                         % (escape(service_title), escape(service_title), escape(user), entry["verifier"]))
+                         % (escape(service_title), escape(service_title), escape(user), escape(
+                             "oauth_token=%s&oauth_verifier=%s" % (request.arg("oauth_token"), entry["verifier"]) if query else entry["verifier"])))
 
     def access_token(self, request, user):
         """Exchanges a request token and its verifier for an access token (the reply's fields)."""

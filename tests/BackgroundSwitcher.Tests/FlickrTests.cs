@@ -69,5 +69,21 @@ namespace BackgroundSwitcher.Tests
             Assert.Throws<FlickrException>(() => flickr.GetUserIdFromName("nobody"));
             Assert.Throws<FlickrException>(() => flickr.GetGroupIdFromURL(Flickr.GroupBaseURL + "nothing"));
         }
+
+        /// <summary>
+        /// The stand-in signs in the first owner, autumn (autumn_leaves_park); a text search finds
+        /// the beginning of a word, which is no tag.
+        /// </summary>
+        [Fact]
+        public void SignedInAccountsOwnTextSearchSwitches()
+        {
+            Fresh();
+            Globals.Settings.flickr_oauth_info = TestEnvironment.SignIn(AuthorisationDialog.ActiveMode.Flickr).FlickrAccessToken;
+            Globals.Settings.flickr_profiles.Add(new FlickrProfile { flickr_mode = FlickrMode.Mine, flickr_me_search_mode = FlickrMeSearchMode.Text, flickr_me_text = "leav" });
+
+            SwitchTests.Switch(SwitchAction.Next, new FlickrSwitcher());
+
+            Assert.Matches("^https://www.flickr.com/photos/autumn/[0-9]+/$", Globals.CurrentPictures[0].Location);
+        }
     }
 }

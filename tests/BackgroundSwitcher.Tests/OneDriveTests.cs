@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Text;
-using System.Text.RegularExpressions;
 using BackgroundSwitcher.Providers.OneDrive;
 using Xunit;
 
@@ -15,26 +13,14 @@ namespace BackgroundSwitcher.Tests
     [Collection("WinForms")]
     public class OneDriveTests
     {
-        /// <summary>
-        /// Tokens from the stand-in's sign-in page and token service (this version has no sign-in of
-        /// its own: its token comes from an older version's settings).
-        /// </summary>
+        /// <summary>Tokens from the stand-in's sign-in page, exchanged as AuthorisationDialog does.</summary>
         static OneDriveAccessToken SignIn()
         {
             TestEnvironment.FreshSettings();
             TestEnvironment.UseStandIn();
             Utilities.TryDeleteDirectory(Globals.OneDriveCacheFolder);   // listings are kept for hours
-            string code = TestEnvironment.SignInCode(string.Format(URLsAndKeys.OneDriveOAuthUrl, "id", "uri"));
-            byte[] body = Encoding.ASCII.GetBytes("grant_type=authorization_code&client_id=id&redirect_uri=uri&code=" + code);
-            string reply = WebConnection.ResponseToString(WebConnection.MakeRequest(URLsAndKeys.OneDriveTokenUrl, null, req =>
-            {
-                req.Method = "POST";
-                req.ContentType = "application/x-www-form-urlencoded";
-                using (Stream stream = req.GetRequestStream())
-                    stream.Write(body, 0, body.Length);
-            }));
-            Func<string, string> field = name => Regex.Match(reply, "\"" + name + "\": \"([^\"]+)\"").Groups[1].Value;
-            return new OneDriveAccessToken { AccessToken = field("access_token"), RefreshToken = field("refresh_token") };
+            OneDrive onedrive = new OneDrive(null, null);
+            return onedrive.GetTokenFromCode(TestEnvironment.SignInCode(onedrive.GetAuthUrl()));
         }
 
         [Fact]
@@ -66,6 +52,21 @@ namespace BackgroundSwitcher.Tests
 
             Assert.Contains(Globals.CurrentPictures[0].Name, new[] { "mountain_sunrise_clouds.jpg", "snowy_mountain_lake.jpg" });
             Assert.NotEqual(signed_in.AccessToken, OneDriveAuthStorer.Token.AccessToken);
+        }
+
+        [Fact]
+        public void SignInThroughTheDialogIsStoredAndAFolderSetSwitches()
+        {
+            SignIn();
+            string before = OneDriveAuthStorer.Token.AccessToken;
+            Assert.Throws<OneDriveException>(() => new OneDrive(null, null).GetTokenFromCode("wrong"));
+            TestEnvironment.SignIn(AuthorisationDialog.ActiveMode.OneDrive);
+            Assert.NotEqual(before, OneDriveAuthStorer.Token.AccessToken);
+            Globals.Settings.onedrive_photo_sets.Add(new OneDriveSet { FolderName = "/Night" });
+
+            SwitchTests.Switch(SwitchAction.Next, new OneDriveSwitcher());
+
+            Assert.Contains(Globals.CurrentPictures[0].Name, new[] { "city_night_lights.jpg", "purple_night_sky.jpg" });
         }
     }
 }

@@ -15,17 +15,17 @@ namespace BackgroundSwitcher.Tests
     {
         static readonly string Photos = Path.Combine(TestEnvironment.RepositoryRoot, "stubs", "webstandin", "photos");
 
-        static T Get<T>(object form, string name)
+        internal static T Get<T>(object form, string name)
         {
             return (T)form.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
         }
 
-        static Form Top
+        internal static Form Top
         {
             get { return Application.OpenForms[Application.OpenForms.Count - 1]; }
         }
 
-        static void Click(Button button)
+        internal static void Click(Button button)
         {
             button.FindForm().BeginInvoke((Action)button.PerformClick);
         }
@@ -47,7 +47,7 @@ namespace BackgroundSwitcher.Tests
         }
 
         /// <summary>Shows dlg modally and runs one step a tick; forms still open after them are closed.</summary>
-        static DialogResult Run(Form dlg, params Action[] steps)
+        internal static DialogResult Run(Form dlg, params Action[] steps)
         {
             int next = 0;
             using (Timer timer = new Timer { Interval = 150 })

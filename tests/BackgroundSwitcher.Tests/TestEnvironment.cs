@@ -1,8 +1,10 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Windows.Forms;
 using Xunit;
 
 namespace BackgroundSwitcher.Tests
@@ -86,7 +88,26 @@ namespace BackgroundSwitcher.Tests
         public static string SignInCode(string url)
         {
             string page = WebConnection.ResponseToString(WebConnection.MakeRequest(url, null));
-            return Regex.Match(page, "id=\"code\">([^<]+)<").Groups[1].Value;
+            return WebUtility.HtmlDecode(Regex.Match(page, "id=\"code\">([^<]+)<").Groups[1].Value);
+        }
+
+        /// <summary>
+        /// Signs in through the program's AuthorisationDialog: Authorise (the page it opens, where no
+        /// desktop opener shows it, ends in the program's dialog, closed here), the code that page
+        /// shows, OK.
+        /// </summary>
+        public static AuthorisationDialog SignIn(AuthorisationDialog.ActiveMode mode)
+        {
+            AuthorisationDialog dlg = new AuthorisationDialog { Mode = mode, Settings = Globals.Settings, ConnectionSettings = Globals.ConnectionSettings };
+            Assert.Equal(DialogResult.OK, SettingsDialogTests.Run(dlg,
+                () => SettingsDialogTests.Click(SettingsDialogTests.Get<Button>(dlg, "_authorise_button")),
+                () => { if (SettingsDialogTests.Top != dlg) SettingsDialogTests.Top.Close(); },
+                () =>
+                {
+                    SettingsDialogTests.Get<TextBox>(dlg, "_code_edit").Text = SignInCode(SettingsDialogTests.Get<TextBox>(dlg, "_url_edit").Text);
+                    SettingsDialogTests.Click(SettingsDialogTests.Get<Button>(dlg, "_ok_button"));
+                }));
+            return dlg;
         }
 
         /// <summary>Expires every access token that the stand-in's sign-in of service has issued so far.</summary>

@@ -412,7 +412,7 @@ def handle(request):
     if request.path == "/services/oauth/request_token":
         return OAUTH.request_token(request)
     if request.path == "/services/oauth/authorize":
-        return OAUTH.authorise_page(request, users()[0] if users() else "flickr", "Flickr")
+        return OAUTH.authorise_page(request, users()[0] if users() else "flickr", "Flickr", True)
     if request.path == "/services/oauth/access_token":
         user = users()[0] if users() else "flickr"
         fields, error = OAUTH.access_token(request, user)
