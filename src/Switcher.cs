@@ -205,9 +205,11 @@ namespace BackgroundSwitcher
                     bool lost_background = Globals.BackgroundRedrawRequired && Globals.Settings.refresh_background_after_display_changes;
 
                     // Operator precedence matters here: the && binds before ?:, so this reads as
-                    // (draw_calendar && Year >= last drawn Year) ? Day differs : false. With the
-                    // calendar off, the result is always false.
-                    bool bCalendarNeedsRefresh = Globals.Settings.draw_calendar && DateTime.Today.Year >= Globals.CalendarLastDrawn.Year ? DateTime.Today.Day != Globals.CalendarLastDrawn.Day : false;
+                    // (draw_calendar && current pictures && Year >= last drawn Year) ? Day differs
+                    // : false. With the calendar off, or no pictures for RefreshImage to redraw
+                    // (the first switch draws the calendar), the result is always false.
+                    bool bCalendarNeedsRefresh = Globals.Settings.draw_calendar && BackgroundPictures.Current.Pictures.Count > 0 && Globals.CurrentPictures != null && Globals.CurrentPictures.Length != 0
+                        && DateTime.Today.Year >= Globals.CalendarLastDrawn.Year ? DateTime.Today.Day != Globals.CalendarLastDrawn.Day : false;
 
                     // This is the same as !Paused || !all_stop_when_paused. When paused without
                     // all_stop, redraws and calendar refreshes still happen, but IsChangeRequired

@@ -64,10 +64,12 @@ namespace BackgroundSwitcher
 
             // Requests sent to the hidden window (another copy of the program, the hotkeys, other
             // threads) go to their callbacks even while busy, unlike the greyed menu: Switcher's
-            // hotkey flags are cleared only by the callbacks themselves.
+            // hotkey flags are cleared only by the callbacks themselves. Next is the exception:
+            // while busy it is dropped, as the greyed item and the timer do, since a second switch
+            // over the running one clashes with it.
             _notify_icon.ShowSettings += delegate { Run(Command.Settings); };
             _notify_icon.ViewCurrentPicture += delegate { Run(Command.GoToCurrent); };
-            _notify_icon.Next += delegate { Run(Command.Next); };
+            _notify_icon.Next += delegate { if (_state == TrayControlState.Enabled) Run(Command.Next); };
             _notify_icon.ViewPreviousPicture += delegate { Run(Command.GoToPrevious); };
             _notify_icon.Clear += delegate { Run(Command.Clear); };
 

@@ -102,6 +102,23 @@ namespace BackgroundSwitcher.Tests
             Assert.True(Near(WallpaperCentre(new Size(100, 100)), ImageUtilities.GetDesktopColour(), 10));
         }
 
+        /// <summary>Issue 21: the colour the user chose fills the letterbox bars and a cleared desktop.</summary>
+        [Fact]
+        public void ChosenDesktopColourFillsLetterboxAndClear()
+        {
+            BackgroundSwitcherSettings settings = TestEnvironment.FreshSettings();
+            settings.display_mode = Position.scale;
+            settings.auto_background_colour = false;
+            settings.desktop_colour = Color.Red.ToArgb();
+            settings.watch_folders.Add(new WatchFolder(PictureFolder(new Size(1280, 512), Color.Blue), true));
+            Switch(SwitchAction.Next, new FolderSwitcher());
+
+            using (Bitmap wallpaper = new Bitmap(Globals.ActiveBackground))
+                Assert.True(Near(wallpaper.GetPixel(640, 10), Color.Red, 30) && Near(wallpaper.GetPixel(640, 512), Color.Blue, 30));
+            ChangeBackground.ClearBackground();
+            Assert.True(Near(WallpaperCentre(new Size(100, 100)), Color.Red, 10));
+        }
+
         [Fact]
         public void FolderWithoutPicturesEndsInTheProgramsMessage()
         {

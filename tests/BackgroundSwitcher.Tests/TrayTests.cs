@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -187,6 +188,42 @@ namespace BackgroundSwitcher.Tests
                 sink.WindowTarget.OnMessage(ref hotkey);
 
                 Assert.True(PumpUntil(() => Switches() > before && Idle(switcher), 20));
+            }));
+        }
+
+        /// <summary>Issue 21: with the calendar on and nothing shown yet, the due switch still comes and draws it.</summary>
+        [Fact]
+        public void FirstSwitchComesWithTheCalendarOn()
+        {
+            InProgram(() => Run(SwitchingInterval.Seconds10, switcher =>
+            {
+                Globals.Settings.draw_calendar = true;
+                Globals.CurrentPictures = null;
+                Globals.CalendarLastDrawn = DateTime.MinValue;
+                Globals.LastSwitch = DateTime.Now.AddHours(-1);
+                int before = Switches();
+
+                Assert.True(PumpUntil(() => Switches() > before && Idle(switcher), 20));
+                Assert.Equal(DateTime.Today, Globals.CalendarLastDrawn.Date);
+            }));
+        }
+
+        /// <summary>Issue 21: a Next request sent to the hidden window while a switch runs is dropped, so no error balloon follows.</summary>
+        [Fact]
+        public void SecondNextRequestWhileSwitchingIsDropped()
+        {
+            InProgram(() => Run(SwitchingInterval.Hours1, switcher =>
+            {
+                string log = Path.Combine(Environment.GetEnvironmentVariable("HOME"), ".winshell", "tray.log");
+                Func<int> balloons = () => File.ReadAllLines(log).Count(line => line.Contains("\tballoon\t"));
+                int before = Switches(), balloons_before = balloons();
+                Globals.InvokeNext();
+                Globals.InvokeNext();
+
+                Assert.True(PumpUntil(() => Switches() > before && Idle(switcher), 20));
+                PumpUntil(() => false, 2);
+                Assert.Equal(before + 1, Switches());
+                Assert.Equal(balloons_before, balloons());
             }));
         }
     }
