@@ -12,8 +12,8 @@ namespace BackgroundSwitcher
     /// address, shows it (so it can be copied) and opens it; the user then pastes the code or
     /// verifier the service shows and presses OK, which exchanges it for a token. Dropbox, Google,
     /// Unsplash and OneDrive tokens go into their stores; the Last.fm, SmugMug and Flickr tokens
-    /// and the Vladstudio keycode are read from this dialog's properties. Vladstudio signs in with e-mail and password.
-    /// Cancel, or a sign-in that fails, leaves everything as it was.
+    /// and the Vladstudio keycode are read from this dialog's properties. Vladstudio signs in with
+    /// e-mail and password. Cancel, or a sign-in that fails, leaves everything as it was.
     /// </summary>
     public class AuthorisationDialog : DialogBase
     {
