@@ -87,7 +87,7 @@ namespace BackgroundSwitcher.Tests
             }
         }
 
-        static string[] Balloons(string log)
+        internal static string[] Balloons(string log)
         {
             return File.Exists(log) ? File.ReadAllLines(log).Select(l => l.Split('\t')).Where(f => f.Length > 4 && f[2] == "balloon").Select(f => f[4]).ToArray() : new string[0];
         }

@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.IO;
-using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -215,15 +214,14 @@ namespace BackgroundSwitcher.Tests
             InProgram(() => Run(SwitchingInterval.Hours1, switcher =>
             {
                 string log = Path.Combine(Environment.GetEnvironmentVariable("HOME"), ".winshell", "tray.log");
-                Func<int> balloons = () => File.ReadAllLines(log).Count(line => line.Contains("\tballoon\t"));
-                int before = Switches(), balloons_before = balloons();
+                int before = Switches(), balloons = CheckVersionTests.Balloons(log).Length;
                 Globals.InvokeNext();
                 Globals.InvokeNext();
 
                 Assert.True(PumpUntil(() => Switches() > before && Idle(switcher), 20));
                 PumpUntil(() => false, 2);
                 Assert.Equal(before + 1, Switches());
-                Assert.Equal(balloons_before, balloons());
+                Assert.Equal(balloons, CheckVersionTests.Balloons(log).Length);
             }));
         }
     }
