@@ -34,6 +34,7 @@ namespace BackgroundSwitcher
         {
             _background = background;
             _pos = position;
+            _error = null;
             // Active desktop COM calls need a single-threaded apartment, so the work runs on a new
             // STA thread, and Join blocks the caller until it finishes.
             Thread t = new Thread(SetBackground);
