@@ -485,7 +485,7 @@ namespace BackgroundSwitcher
             // element is swapped for one named "picture" with the same attributes and text.
             // Pictures outside this path, such as current_pictures in the status, keep the long
             // name.
-            foreach (XmlNode src_node in root_node.SelectNodes("picture_lists/PicturesList/pictures/BackgroundSwitcherSettingsPicture"))
+            foreach (XmlNode src_node in root_node.SelectNodes("picture_lists/PicturesList/pictures/BackgroundSwitcherSettingsPicture").Cast<XmlNode>().ToList())
             {
                 XmlNode new_node = doc.CreateNode(XmlNodeType.Element, "picture", string.Empty);
                 foreach (XmlAttribute attribute in src_node.Attributes)
