@@ -145,9 +145,15 @@ namespace BackgroundSwitcher
             // for the single picture. NewBackground clears Temp again when it finishes.
             BackgroundPictures.Temp.Clear();
             BackgroundPictures.Temp.Add(newPic.Location, false);
-            NewBackground(BackgroundPictures.Temp, false);
-            Globals.Settings.multi_monitor_mode = old_mode;
-            Globals.Settings.monitor_to_draw_on = monitor_to_draw;
+            try
+            {
+                NewBackground(BackgroundPictures.Temp, false);
+            }
+            finally
+            {
+                Globals.Settings.multi_monitor_mode = old_mode;
+                Globals.Settings.monitor_to_draw_on = monitor_to_draw;
+            }
         }
 
         //make a new background, optionally with alternate locations from flickr
@@ -235,7 +241,10 @@ namespace BackgroundSwitcher
                                 {
                                     IScreen screen = Screen2.PrimaryScreen;
                                     Color auto_bg = AutoBackground(i2, new Rectangle(screen.Bounds.Left, screen.Bounds.Top, screen.Bounds.Width, screen.Bounds.Height), g);
-                                    g.DrawImage(ResizeImageForScreen(i2, screen.Bounds.Width, screen.Bounds.Height, pictures[0].position, (show_info ? pictures[0].Info : ""), true, screen.WorkingArea), screen.Bounds.Left, screen.Bounds.Top, screen.Bounds.Width, screen.Bounds.Height);
+                                    using (Image resized = ResizeImageForScreen(i2, screen.Bounds.Width, screen.Bounds.Height, pictures[0].position, (show_info ? pictures[0].Info : ""), true, screen.WorkingArea))
+                                    {
+                                        g.DrawImage(resized, screen.Bounds.Left, screen.Bounds.Top, screen.Bounds.Width, screen.Bounds.Height);
+                                    }
                                     // No-draw zones are painted after the picture so they stay on
                                     // top.
                                     ImageUtilities.DrawNoDrawZones(g, 1, auto_bg);
