@@ -442,7 +442,14 @@ namespace BackgroundSwitcher
                                 var new_token = GetRefreshToken(OauthInfo);
                                 this.TokenRefreshed = true;
                                 OauthInfo = new_token;
-                                return DownloadPicture(photo, size);
+                                response = WebConnection.MakeRequest(url, _proxy, delegate(HttpWebRequest req)
+                                {
+                                    string auth = string.Format(CultureInfo.InvariantCulture, "Bearer {0}", OauthInfo.AccessToken);
+                                    req.Headers.Add("Authorization", auth);
+                                    req.Headers.Add("Dropbox-API-Arg", apiArgs);
+                                }
+                                );
+                                return WebConnection.ResponseToStream(response);
                             }
                             catch (DropboxException)
                             {
@@ -463,7 +470,14 @@ namespace BackgroundSwitcher
                                 var new_token = GetRefreshToken(OauthInfo);
                                 this.TokenRefreshed = true;
                                 OauthInfo = new_token;
-                                return DownloadPicture(photo, size);
+                                response = WebConnection.MakeRequest(url, _proxy, delegate(HttpWebRequest req)
+                                {
+                                    string auth = string.Format(CultureInfo.InvariantCulture, "Bearer {0}", OauthInfo.AccessToken);
+                                    req.Headers.Add("Authorization", auth);
+                                    req.Headers.Add("Dropbox-API-Arg", apiArgs);
+                                }
+                                );
+                                return WebConnection.ResponseToStream(response);
                             }
                             catch (DropboxException)
                             {
