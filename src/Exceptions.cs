@@ -29,6 +29,12 @@ namespace BackgroundSwitcher
       this._display_message = display_message;
       }
 
+    private SwitcherException(SerializationInfo info, StreamingContext context) : base(info, context)
+      {
+      this._message = info.GetString("SwitcherException_Message");
+      this._display_message = info.GetString("SwitcherException_DisplayMessage");
+      }
+
     /// <summary>
     /// Returns the same text that was passed to the base constructor, so both always agree.
     /// </summary>
@@ -46,6 +52,8 @@ namespace BackgroundSwitcher
     public override void GetObjectData(SerializationInfo info, StreamingContext context)
       {
       base.GetObjectData(info, context);
+      info.AddValue("SwitcherException_Message", this._message);
+      info.AddValue("SwitcherException_DisplayMessage", this._display_message);
       }
 
     private string _message;
