@@ -155,7 +155,9 @@ namespace BackgroundSwitcher
         public override bool Equals(object obj) { return this == (FiveHundredPxPhotoSet)obj; }
         public override int GetHashCode()
         {
-            return this.GetHashCodeFromFields(SearchType, SearchTerms, Category);
+            if (SearchType == FiveHundredPxSearchType.SearchTerms)
+                return this.GetHashCodeFromFields(SearchType, SearchTerms == null ? 0 : StringComparer.OrdinalIgnoreCase.GetHashCode(SearchTerms));
+            return this.GetHashCodeFromFields(SearchType, Category == null ? 0 : StringComparer.InvariantCultureIgnoreCase.GetHashCode(Category));
         }
     }
 
