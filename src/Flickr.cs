@@ -1294,11 +1294,11 @@ namespace BackgroundSwitcher
       {
         current_page++;
         parameters["page"] = current_page.ToString(CultureInfo.InvariantCulture);
-        // This trims the last page so the total does not overshoot count. With count 700 and the
-        // 300 cap, the pages ask for 300, 300, then 100. When count is 0, as in the contacts
+        // Only the first page is trimmed to count. Later pages keep the full page size so their
+        // offsets line up, and any excess is dropped below. When count is 0, as in the contacts
         // calls, per_page becomes 0 and the totals below are never read, so exactly one request is
         // made.
-        if (count < (photos.Count + MaximumPhotosPerPage))
+        if (current_page == 1 && count < (photos.Count + MaximumPhotosPerPage))
         {
           // Only grab what we need, but only if we're near the end of the count here...
           parameters["per_page"] =
@@ -1330,6 +1330,8 @@ namespace BackgroundSwitcher
 
           // add the extra page of results to the list of photos
           photos.AddRange(GetPhotosFromXml(doc, from_set));
+          if (count > 0 && photos.Count > count)
+            photos.RemoveRange(count, photos.Count - count);
         }
         else
         {
