@@ -194,7 +194,7 @@ namespace BackgroundSwitcher {
         public override Stream DownloadThumbnailToStream(IPhoto iPhoto) {
             FolderPhoto photo = (iPhoto as FolderPhoto);
 
-            if (!Utilities.IsFileThereAndVisible(photo.Photo) || ShouldThisPictureBeSkipped(iPhoto)) {
+            if (!Utilities.IsFileThereAndVisible(photo.OriginalLocation) || ShouldThisPictureBeSkipped(iPhoto)) {
                 throw new FolderSwitcherException();
             }
 
