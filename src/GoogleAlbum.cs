@@ -46,7 +46,7 @@ namespace BackgroundSwitcher
 
         public override bool Equals(object obj)
         {
-            return (this == (GoogleAlbum)obj);
+            return (this == (obj as GoogleAlbum));
         }
 
         public override int GetHashCode()
