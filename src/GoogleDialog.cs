@@ -226,10 +226,10 @@ namespace BackgroundSwitcher
       // Each hidden panel takes its height off the full height. With recent photos, both 26-pixel
       // panels are hidden, so the form is 52 pixels shorter.
       int h = _original_size.Height;
-      if (!_album_panel.Visible)
+      if (!(_source_combo.SelectedIndex == 2 || _source_combo.SelectedIndex == 3))
         h = h - _album_panel.Height;
 
-      if (!_category_panel.Visible)
+      if (_source_combo.SelectedIndex != 4)
         h = h - _category_panel.Height;
 
       Height = h;
