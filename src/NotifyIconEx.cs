@@ -150,8 +150,9 @@ namespace BackgroundSwitcher
 
         private void CreateOrUpdate()
         {
-            // Skipped in the designer so that no tray icon appears at design time.
-            if (DesignMode)
+            // Skipped in the designer so that no tray icon appears at design time, and while the
+            // component is not visible.
+            if (DesignMode || !m_visible)
             {
                 return;
             }
