@@ -125,12 +125,12 @@ namespace BackgroundSwitcher
 
                 if (!SimpleJson.TryDeserializeObject(responseString, out parsedJson))
                 {
-                    string error = Resources.InvalidResponse;
+                    string error = string.Format(CultureInfo.CurrentCulture, Resources.InvalidResponse, _source);
                     if (!string.IsNullOrEmpty(responseString))
                     {
                         error += ": " + responseString;
                     }
-                    throw new PexelsException(string.Format(CultureInfo.CurrentCulture, error, _source));
+                    throw new PexelsException(error);
                 }
 
                 // Each page is appended to the same list, so results accumulate across pages.
@@ -220,12 +220,12 @@ namespace BackgroundSwitcher
 
                 if (!SimpleJson.TryDeserializeObject(responseString, out parsedJson))
                 {
-                    string error = Resources.InvalidResponse;
+                    string error = string.Format(CultureInfo.CurrentCulture, Resources.InvalidResponse, _source);
                     if (!string.IsNullOrEmpty(responseString))
                     {
                         error += ": " + responseString;
                     }
-                    throw new PexelsException(string.Format(CultureInfo.CurrentCulture, error, _source));
+                    throw new PexelsException(error);
                 }
 
                 results = parsedJson as JsonObject;
