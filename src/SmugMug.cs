@@ -294,10 +294,11 @@ namespace BackgroundSwitcher
 					throw new SmugMugException(string.Format(CultureInfo.CurrentCulture, 
 						Resources.InvalidResponse, _source));
 				}
+				CheckResponse(serialized as JsonObject);
 			}
             catch (Exception exp)
             {
-				// The response content is ignored. A refused or unreadable request surfaces as an
+				// Only the response status is checked. A refused or unreadable request surfaces as an
 				// exception.
 				throw new SmugMugException(exp.Message, exp);
             }

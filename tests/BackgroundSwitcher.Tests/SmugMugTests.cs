@@ -49,6 +49,8 @@ namespace BackgroundSwitcher.Tests
 
             SmugMugNode sky = smugmug.GetChildren(folder.NodeID).Single(n => n.Title == "Sky");
             Assert.Equal(new[] { sky.NodeID, folder.NodeID, smugmug.GetUserInfo().Third }, smugmug.GetParents(sky.NodeID).Select(n => n.NodeID));
+            smugmug.CheckNodeChildrenAccessible(folder.NodeID);
+            Assert.Equal("Not Found", Assert.Throws<SmugMugException>(() => smugmug.CheckNodeChildrenAccessible("nosuchnode")).Message);
             Assert.Equal(31, smugmug.GetAlbums("webstandin").Count);
 
             // 11 pictures over two pages: the second page's sizes come only when _expand is added again.
