@@ -172,7 +172,7 @@ namespace BackgroundSwitcher {
         /// </summary>
         private bool CheckUser(bool show_error = true) {
             try {
-                using (var smugmug = new SmugMug(AccessToken, null)) {
+                using (var smugmug = new SmugMug(AccessToken, WebConnection.GetCustomProxy(_connection_settings))) {
                     string url = string.Empty;
                     var user_triple = smugmug.GetUserInfo(""); // use default username
                 }
@@ -256,7 +256,7 @@ namespace BackgroundSwitcher {
                         // If the lookup fails, _nodeId stays empty and the browser opens at the
                         // user's root.
                         try {
-                            using (var smugmug = new SmugMug(AccessToken, null)) {
+                            using (var smugmug = new SmugMug(AccessToken, WebConnection.GetCustomProxy(_connection_settings))) {
                                 var album = smugmug.GetAlbum(_albumId);
                                 _nodeId = album.NodeID;
                             }
