@@ -584,6 +584,10 @@ namespace BackgroundSwitcher
                     // don't even bother reshuffling current set as it will be refreshed anyway next time round
                     NextImage();
                 }
+                else if (_tray_control != null)
+                {
+                    _tray_control.State = TrayControlState.Enabled;
+                }
             }
         }
 

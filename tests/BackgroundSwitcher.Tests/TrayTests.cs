@@ -171,6 +171,13 @@ namespace BackgroundSwitcher.Tests
                 Item(switcher, Resources.TrayMenuNext).PerformClick();
                 Assert.True(PumpUntil(() => Idle(switcher), 30));
                 Assert.Equal(other, Globals.CurrentPictures[0].Location);
+
+                // Thumbnails on screen with no cached list to pick from: nothing is banned and the
+                // tray is free again.
+                File.Delete(Path.Combine(Globals.CurrentThumbnailCacheFolder, "CacheIndex.xml"));
+                Globals.CurrentPictures = new[] { new BackgroundSwitcherSettingsPicture() };
+                Item(switcher, Resources.TrayMenuNeverShowAgain).PerformClick();
+                Assert.True(Idle(switcher));
             }));
         }
 
