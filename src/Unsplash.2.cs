@@ -251,10 +251,14 @@ namespace BackgroundSwitcher
                             _source));
                 }
 
-                // A non-array reply, such as an error object returned by GetResponse, ends paging.
-                // Whatever was gathered so far, possibly an empty list, is still cached below.
+                // An error object returned by GetResponse throws in CheckResponse. Any other
+                // non-array reply ends paging, and whatever was gathered so far is cached below.
                 if (!(results is JsonArray))
                 {
+                    if (results is JsonObject)
+                    {
+                        CheckResponse(results as JsonObject, false);
+                    }
                     break;
                 }
 
@@ -618,8 +622,7 @@ namespace BackgroundSwitcher
 
                         // An HTTP error status still returns its body as a string instead of
                         // throwing. The caller then sees the service's JSON error object:
-                        // GetPhotos passes it to CheckResponse, and GetCollections stops paging on
-                        // it.
+                        // GetPhotos and GetCollections pass it to CheckResponse.
                         return WebConnection.ResponseToString(response);
                     }
                 }
