@@ -525,7 +525,7 @@ public class UnsplashDialog : DialogBase
             // Find the photosets.
             List<UnsplashCollection> collections = new();
 
-            using (Unsplash uns = new())
+            using (Unsplash uns = new(WebConnection.GetCustomProxy(this._connection_settings)))
             {
                 // User mode lists that user's collections; any other source lists featured ones.
                 if (this._source_combo.SelectedIndex == 3)
