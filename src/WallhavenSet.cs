@@ -137,7 +137,7 @@ namespace BackgroundSwitcher
 
 		public override int GetHashCode()
 		{
-			return this.GetHashCodeFromFields(SearchTerms, General, Anime, People, SortOrder);
+			return this.GetHashCodeFromFields(SearchTerms == null ? 0 : StringComparer.CurrentCultureIgnoreCase.GetHashCode(SearchTerms), General, Anime, People, SortOrder);
 		}
 	}
 }
