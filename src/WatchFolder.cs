@@ -56,7 +56,7 @@ namespace BackgroundSwitcher
 
         public override int GetHashCode()
         {
-            return (this.Folder.GetHashCode());
+            return (this.Folder == null ? 0 : StringComparer.OrdinalIgnoreCase.GetHashCode(this.Folder));
         }
 
         /// <summary>
