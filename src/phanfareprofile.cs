@@ -173,7 +173,7 @@ namespace BackgroundSwitcher
 					  this.Mode,
 					  this.Version,
 					  this.Source,
-					  this.NewestCount,
+					  (this.Mode == PhanfareMode.NewestImages) ? this.NewestCount : 0,
 					  this.User,
 					  this.Album,
 					  this.Relation,
