@@ -123,13 +123,13 @@ namespace BackgroundSwitcher
             if (!SimpleJson.TryDeserializeObject(response,
                                                  out json_object))
             {
-                string error_message = Resources.InvalidResponse;
+                string error_message = string.Format(CultureInfo.CurrentCulture,
+                                                     Resources.InvalidResponse, _source);
                 if (!string.IsNullOrEmpty(response))
                 {
                     error_message += ": " + response;
                 }
-                throw (new PixabayException(string.Format(CultureInfo.CurrentCulture,
-                                                           error_message, _source)));
+                throw (new PixabayException(error_message));
             }
 
             results = json_object as JsonObject;
