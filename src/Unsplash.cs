@@ -265,9 +265,12 @@ namespace BackgroundSwitcher {
                 if(!SimpleJson.TryDeserializeObject(GetResponse(parameters), out obj)) {
                     throw new UnsplashException(String.Format(CultureInfo.CurrentCulture, Resources.InvalidResponse, _source));
                 }
-                // Anything other than an array, such as an error object, ends paging quietly, and
-                // the collections read so far are still cached.
+                // An error object throws in CheckResponse. Anything else that is not an array ends
+                // paging, and the collections read so far are still cached.
                 if(!(obj is JsonArray)) {
+                    if(obj is JsonObject) {
+                        CheckResponse(obj as JsonObject, false);
+                    }
                     break;
                 }
                 var jsonCollections = obj as JsonArray;

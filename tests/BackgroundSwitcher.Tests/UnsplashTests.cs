@@ -43,6 +43,7 @@ namespace BackgroundSwitcher.Tests
             Assert.Equal(new object[] { "Night", 2, "night", "Night" }, new object[] { night.Title, night.PhotoCount, night.UserName, night.CreatedBy });
             Assert.Equal(new[] { "city_night_lights", "purple_night_sky" }, unsplash.GetPhotosFromCollection(night).Select(p => p.PhotoId).OrderBy(id => id));
             Assert.Equal("Couldn't find User", Assert.Throws<UnsplashException>(() => unsplash.GetUsersLikes("nobody")).Message);
+            Assert.Equal("Couldn't find User", Assert.Throws<UnsplashException>(() => unsplash.GetUserCollections("nobody")).Message);
         }
 
         [Fact]
