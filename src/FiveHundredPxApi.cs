@@ -152,7 +152,7 @@ namespace BackgroundSwitcher
             else return false;
         }
         public static bool operator !=(FiveHundredPxPhotoSet lhs, FiveHundredPxPhotoSet rhs) { return !(lhs == rhs); }
-        public override bool Equals(object obj) { return this == (FiveHundredPxPhotoSet)obj; }
+        public override bool Equals(object obj) { return this == (obj as FiveHundredPxPhotoSet); }
         public override int GetHashCode()
         {
             if (SearchType == FiveHundredPxSearchType.SearchTerms)

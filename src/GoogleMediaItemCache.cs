@@ -51,7 +51,7 @@ namespace BackgroundSwitcher
 
             public override bool Equals(object obj)
             {
-                return (this == (GoogleMediaCacheItem)obj);
+                return (this == (obj as GoogleMediaCacheItem));
             }
 
             public override int GetHashCode()

@@ -46,7 +46,7 @@ namespace BackgroundSwitcher
 
         public override bool Equals(object obj)
         {
-            return (this == (GooglePhoto)obj);
+            return (this == (obj as GooglePhoto));
         }
 
         public override int GetHashCode()

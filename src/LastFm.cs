@@ -183,7 +183,7 @@ namespace BackgroundSwitcher
         }
         public override bool Equals(object obj)
         {
-            return (this == (LastFmPhotoSet)obj);
+            return (this == (obj as LastFmPhotoSet));
         }
         public override int GetHashCode()
         {

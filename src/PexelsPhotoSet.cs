@@ -106,7 +106,7 @@ namespace BackgroundSwitcher
 
         public override bool Equals(object obj)
         {
-            PexelsPhotoSet value = (PexelsPhotoSet)obj;
+            PexelsPhotoSet value = obj as PexelsPhotoSet;
             return this == value;
         }
 

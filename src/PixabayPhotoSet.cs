@@ -106,7 +106,7 @@ namespace BackgroundSwitcher
         }
         public override bool Equals(object obj)
         {
-            return (this == (PixabayPhotoSet)obj);
+            return (this == (obj as PixabayPhotoSet));
         }
 
         public override int GetHashCode()

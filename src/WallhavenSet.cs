@@ -132,7 +132,7 @@ namespace BackgroundSwitcher
 
 		public override bool Equals(object obj)
 		{
-			return (this == (WallhavenSet)obj);
+			return (this == (obj as WallhavenSet));
 		}
 
 		public override int GetHashCode()
