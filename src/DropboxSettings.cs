@@ -64,7 +64,7 @@ namespace BackgroundSwitcher
 
         public override int GetHashCode()
         {
-            return Extensions.GetHashCodeFromFields(this, FolderName, Recurse);
+            return Extensions.GetHashCodeFromFields(this, FolderName == null ? 0 : StringComparer.OrdinalIgnoreCase.GetHashCode(FolderName), Recurse);
         }
 
         public override string ToString()

@@ -112,7 +112,15 @@ namespace BackgroundSwitcher
 
         public override int GetHashCode()
         {
-            return this.GetHashCodeFromFields(this.SearchType, this.SearchTerms, this.FeaturedCollection);
+            if (this.SearchType == PexelsSearchType.SearchTerms)
+            {
+                return this.GetHashCodeFromFields(this.SearchType, this.SearchTerms == null ? 0 : StringComparer.OrdinalIgnoreCase.GetHashCode(this.SearchTerms));
+            }
+            if (this.SearchType == PexelsSearchType.FeaturedCollection)
+            {
+                return this.GetHashCodeFromFields(this.SearchType, this.FeaturedCollection);
+            }
+            return this.GetHashCodeFromFields(this.SearchType);
         }
         #endregion
     }

@@ -111,7 +111,11 @@ namespace BackgroundSwitcher
 
         public override int GetHashCode()
         {
-            return (Extensions.GetHashCodeFromFields(this, SearchType, SearchTerms, AdultMode));
+            if (SearchType == PixabaySearchType.SearchTerms)
+            {
+                return (Extensions.GetHashCodeFromFields(this, SearchType, SearchTerms == null ? 0 : StringComparer.OrdinalIgnoreCase.GetHashCode(SearchTerms), AdultMode));
+            }
+            return (Extensions.GetHashCodeFromFields(this, SearchType, AdultMode));
         }
         #endregion
     }
