@@ -271,15 +271,13 @@ namespace BackgroundSwitcher
             // An empty album list (for example after a failed fetch) leaves the panel visible but
             // disabled.
             _album_panel.Enabled = (_album_combo.Items.Count > 0);
-            _refresh_button.Visible = _album_panel.Visible;
+            _refresh_button.Visible = (_mode_combo.SelectedIndex == 1 && _source_combo.SelectedIndex == 0);
 
             // Set the height
             int new_height = _original_size.Height;
-            if (!_source_panel.Visible)
-                new_height -= _source_panel.Height;
-            if (!_mode_panel.Visible)
+            if (_source_combo.SelectedIndex != 0)
                 new_height -= _mode_panel.Height;
-            if (!_album_panel.Visible)
+            if (!(_mode_combo.SelectedIndex == 1 && _source_combo.SelectedIndex == 0))
                 new_height -= _album_panel.Height;
 
             this.Width = _original_size.Width;

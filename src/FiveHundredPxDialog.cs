@@ -177,10 +177,10 @@ namespace BackgroundSwitcher
 
 			var h = _original_size.Height;
 
-			if (!_search_panel.Visible)
+			if (_source_combo.SelectedIndex != 4)
 				h -= _search_panel.Height;
 
-			if (!_category_panel.Visible)
+			if (_source_combo.SelectedIndex == 4)
 				h -= _category_panel.Height;
 
 			Height = h;

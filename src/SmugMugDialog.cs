@@ -196,7 +196,7 @@ namespace BackgroundSwitcher {
         private void UpdatePanels() {
             _album_panel.Visible = (_mode_combo.SelectedIndex == 1);
             int height = _original_size.Height;
-            if (!_album_panel.Visible) { height -= _album_panel.Height; }
+            if (_mode_combo.SelectedIndex != 1) { height -= _album_panel.Height; }
             Width = _original_size.Width;
             Height = height;
         }

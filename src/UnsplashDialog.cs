@@ -434,7 +434,7 @@ namespace BackgroundSwitcher
             }
             _search_panel.Visible = _source_combo.SelectedIndex == 2;
             // The colour filter only applies to searches, so its panel follows the search panel.
-            _colour_panel.Visible = _search_panel.Visible;
+            _colour_panel.Visible = _source_combo.SelectedIndex == 2;
 
             _sort_panel.Visible = _source_combo.SelectedIndex == 3;
             _user_panel.Visible = _source_combo.SelectedIndex == 3;
@@ -443,23 +443,23 @@ namespace BackgroundSwitcher
             // collection panels are hidden, so the form ends 3 × 26 = 78 shorter than its original
             // height.
             var delta = _original_size.Height;
-            if (!_search_panel.Visible)
+            if (_source_combo.SelectedIndex != 2)
             {
                 delta -= _search_panel.Height;
             }
-            if (!_colour_panel.Visible)
+            if (_source_combo.SelectedIndex != 2)
             {
                 delta -= _colour_panel.Height;
             }
-            if (!_sort_panel.Visible)
+            if (_source_combo.SelectedIndex != 3)
             {
                 delta -= _sort_panel.Height;
             }
-            if (!_user_panel.Visible)
+            if (_source_combo.SelectedIndex != 3)
             {
                 delta -= _user_panel.Height;
             }
-            if (!_collection_panel.Visible)
+            if (!(_source_combo.SelectedIndex == 4 || (_source_combo.SelectedIndex == 3 && _sort_combo.SelectedIndex == 3)))
             {
                 delta -= _collection_panel.Height;
             }
