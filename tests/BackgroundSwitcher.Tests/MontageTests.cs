@@ -7,7 +7,7 @@ using Xunit;
 namespace BackgroundSwitcher.Tests
 {
     /// <summary>
-    /// Issue 7: the montage display modes composed by a switch from a folder, and the filters
+    /// The montage display modes composed by a switch from a folder, and the filters
     /// applied to the composed wallpaper.
     /// </summary>
     [Collection("WinForms")]

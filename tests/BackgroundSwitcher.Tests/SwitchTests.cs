@@ -9,7 +9,7 @@ using Xunit;
 namespace BackgroundSwitcher.Tests
 {
     /// <summary>
-    /// Issue 6: a switch from a watch folder or a picture list through SwitchEngine to the wallpaper
+    /// A switch from a watch folder or a picture list through SwitchEngine to the wallpaper
     /// that the shell stand-in records; Previous, Refresh and Clear; resizing, calendar, picture
     /// info and the skip rules.
     /// </summary>
@@ -102,7 +102,7 @@ namespace BackgroundSwitcher.Tests
             Assert.True(Near(WallpaperCentre(new Size(100, 100)), ImageUtilities.GetDesktopColour(), 10));
         }
 
-        /// <summary>Issue 21: the colour the user chose fills the letterbox bars and a cleared desktop.</summary>
+        /// <summary>The colour the user chose fills the letterbox bars and a cleared desktop.</summary>
         [Fact]
         public void ChosenDesktopColourFillsLetterboxAndClear()
         {

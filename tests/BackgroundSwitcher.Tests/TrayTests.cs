@@ -9,7 +9,7 @@ using Xunit;
 namespace BackgroundSwitcher.Tests
 {
     /// <summary>
-    /// Issue 9: Switcher's tray commands as the program runs them (RunContinuously with its timer,
+    /// Switcher's tray commands as the program runs them (RunContinuously with its timer,
     /// the TrayControl menu, the hotkey window), each in an AppDomain of its own so that the test's
     /// thread is the program's main thread (Globals) and owns the tray's hidden window, as in Main.
     /// </summary>
@@ -197,7 +197,7 @@ namespace BackgroundSwitcher.Tests
             }));
         }
 
-        /// <summary>Issue 21: with the calendar on and nothing shown yet, the due switch still comes and draws it.</summary>
+        /// <summary>With the calendar on and nothing shown yet, the due switch still comes and draws it.</summary>
         [Fact]
         public void FirstSwitchComesWithTheCalendarOn()
         {
@@ -214,7 +214,7 @@ namespace BackgroundSwitcher.Tests
             }));
         }
 
-        /// <summary>Issue 21: a Next request sent to the hidden window while a switch runs is dropped, so no error balloon follows.</summary>
+        /// <summary>A Next request sent to the hidden window while a switch runs is dropped, so no error balloon follows.</summary>
         [Fact]
         public void SecondNextRequestWhileSwitchingIsDropped()
         {
