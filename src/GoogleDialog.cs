@@ -185,12 +185,12 @@ namespace BackgroundSwitcher
         Cursor = Cursors.WaitCursor;
         try
         {
-          using (Google flickr = new Google(GoogleAuthStorer.Token, WebConnection.GetCustomProxy(_connection_settings)))
+          using (Google google = new Google(GoogleAuthStorer.Token, WebConnection.GetCustomProxy(_connection_settings)))
           {
-            flickr.CheckAccess();
+            google.CheckAccess();
             is_authorised = true;
-            if (flickr.TokenRefreshed)
-              GoogleAuthStorer.Token = flickr.OauthInfo;
+            if (google.TokenRefreshed)
+              GoogleAuthStorer.Token = google.OauthInfo;
           }
         }
         catch (GoogleException)
@@ -248,17 +248,17 @@ namespace BackgroundSwitcher
       try
       {
         var albums = new List<GoogleAlbum>();
-        using (Google flickr = new Google(GoogleAuthStorer.Token, WebConnection.GetCustomProxy(_connection_settings)))
+        using (Google google = new Google(GoogleAuthStorer.Token, WebConnection.GetCustomProxy(_connection_settings)))
         {
           // Index 2 lists the user's own albums; any other index reaching here is 3, shared
           // albums.
           if (_source_combo.SelectedIndex == 2)
-            albums.AddRange(flickr.GetAllAlbums());
+            albums.AddRange(google.GetAllAlbums());
           else
-            albums.AddRange(flickr.GetAllSharedAlbums());
+            albums.AddRange(google.GetAllSharedAlbums());
           // A refreshed token is saved back so the next call does not start from the stale one.
-          if (flickr.TokenRefreshed)
-            GoogleAuthStorer.Token = flickr.OauthInfo;
+          if (google.TokenRefreshed)
+            GoogleAuthStorer.Token = google.OauthInfo;
         }
 
         // The current choice is passed in so the picker can show it. On cancel, the previous id
