@@ -109,10 +109,10 @@ namespace BackgroundSwitcher {
                                            Globals.DisplayMode == Position.polaroidpile ||
                                            Globals.DisplayMode == Position.collage;
                     // The flag passed here is false in the montage modes listed above.
-                    DateTime? yikes = ImageUtilities.GetDateFromImage(photo.Photo, !is_montage_mode);
+                    DateTime? date_taken = ImageUtilities.GetDateFromImage(photo.Photo, !is_montage_mode);
 
-                    if (yikes != null) {
-                        photo.PictureDate = (DateTime)yikes;
+                    if (date_taken != null) {
+                        photo.PictureDate = (DateTime)date_taken;
                     }
 
                     // Only the date is set for ordinary files; title and author stay as they were.
@@ -140,8 +140,8 @@ namespace BackgroundSwitcher {
 
         public override Size GetPhotoSize(IPhoto photo) {
             try {
-                using (System.Drawing.Image photo_async = ImageUtilities.GetImageFromFile((photo as FolderPhoto).Photo)) {
-                    return new Size(photo_async.Width, photo_async.Height);
+                using (System.Drawing.Image image = ImageUtilities.GetImageFromFile((photo as FolderPhoto).Photo)) {
+                    return new Size(image.Width, image.Height);
                 }
             } catch {
                 // -1 by -1 marks a picture whose size could not be read; every failure is

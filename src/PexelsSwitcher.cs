@@ -58,8 +58,8 @@ namespace BackgroundSwitcher
             // removed after its attempt. Removing it is what ends the loop.
             while (localsets.Count > 0)
             {
-                int someset = Utilities.RandomNumber(0, localsets.Count);
-                PexelsPhotoSet currentset = localsets[someset];
+                int index = Utilities.RandomNumber(0, localsets.Count);
+                PexelsPhotoSet currentset = localsets[index];
 
                 try
                 {
@@ -97,14 +97,14 @@ namespace BackgroundSwitcher
             // Keeps the first photo seen for each PhotoId. Later duplicates from other sets are
             // dropped before shuffling, so the result never holds the same PhotoId twice.
             ArrayList filteredPhotos = new ArrayList();
-            foreach (PexelsPhoto epix in photos)
+            foreach (PexelsPhoto photo in photos)
             {
-                if (IDS.Contains(epix.PhotoId))
+                if (IDS.Contains(photo.PhotoId))
                 {
                     continue;
                 }
-                IDS.Add(epix.PhotoId);
-                filteredPhotos.Add(epix);
+                IDS.Add(photo.PhotoId);
+                filteredPhotos.Add(photo);
             }
             // Shuffling after removing duplicates randomises the order across all sets rather than
             // grouping photos by the set they came from.
@@ -125,8 +125,8 @@ namespace BackgroundSwitcher
         public override Size GetPhotoSize(IPhoto iphoto)
         {
             // The direct cast throws InvalidCastException if the IPhoto is not a PexelsPhoto.
-            PexelsPhoto eppix = (PexelsPhoto)iphoto;
-            return new Size(eppix.Width, eppix.Height);
+            PexelsPhoto photo = (PexelsPhoto)iphoto;
+            return new Size(photo.Width, photo.Height);
         }
 
         /// <summary>
@@ -136,8 +136,8 @@ namespace BackgroundSwitcher
         /// <returns></returns>
         public override string GetPhotoAuthor(IPhoto iphoto)
         {
-            PexelsPhoto epix = (PexelsPhoto)iphoto;
-            return epix.AuthorName;
+            PexelsPhoto photo = (PexelsPhoto)iphoto;
+            return photo.AuthorName;
         }
 
         /// <summary>
@@ -148,8 +148,8 @@ namespace BackgroundSwitcher
         /// <returns></returns>
         public override bool DownloadFullSizePicture(IPhoto iphoto, Rectangle screen_size)
         {
-            PexelsPhoto epix = iphoto as PexelsPhoto;
-            DownloadFullSizePicture(epix.FullSize);
+            PexelsPhoto photo = iphoto as PexelsPhoto;
+            DownloadFullSizePicture(photo.FullSize);
             // Always reports success. Any failure would have to surface as an exception from the
             // download call.
             return true;
@@ -163,14 +163,14 @@ namespace BackgroundSwitcher
         /// <exception cref="BackgroundSwitcher.PexelsException"></exception>
         public override Stream DownloadThumbnailToStream(IPhoto iphoto)
         {
-            PexelsPhoto epix = iphoto as PexelsPhoto;
+            PexelsPhoto photo = iphoto as PexelsPhoto;
             // Throwing PexelsException tells the caller to skip this photo. No stream is returned
             // in that case.
             if (ShouldThisPictureBeSkipped(iphoto))
             {
                 throw new PexelsException();
             }
-            return DownloadPictureToStream(epix.ThumbNail);
+            return DownloadPictureToStream(photo.ThumbNail);
         }
 
         /// <summary>
@@ -181,12 +181,12 @@ namespace BackgroundSwitcher
         /// <exception cref="BackgroundSwitcher.PexelsException"></exception>
         public override Stream DownloadQuarterScreenToStream(IPhoto iphoto)
         {
-            PexelsPhoto epix = iphoto as PexelsPhoto;
+            PexelsPhoto photo = iphoto as PexelsPhoto;
             if (ShouldThisPictureBeSkipped(iphoto))
             {
                 throw new PexelsException();
             }
-            return DownloadPictureToStream(epix.MediumSize);
+            return DownloadPictureToStream(photo.MediumSize);
         }
 
         /// <summary>
@@ -197,12 +197,12 @@ namespace BackgroundSwitcher
         /// <exception cref="BackgroundSwitcher.PexelsException"></exception>
         public override Stream DownloadFullSizePictureToStream(IPhoto iphoto)
         {
-            PexelsPhoto epix = iphoto as PexelsPhoto;
+            PexelsPhoto photo = iphoto as PexelsPhoto;
             if (ShouldThisPictureBeSkipped(iphoto))
             {
                 throw new PexelsException();
             }
-            return DownloadPictureToStream(epix.FullSize);
+            return DownloadPictureToStream(photo.FullSize);
         }
 
         /// <summary>

@@ -661,7 +661,7 @@ namespace BackgroundSwitcher
 
                 photo_thumbnails.AddRange(file_names);
 
-                using (Image varj = create_montage_delegate(montage_pics, screen))
+                using (Image montage = create_montage_delegate(montage_pics, screen))
                 {
                     if (IsCancelPending(worker, e))
                         return false;
@@ -669,7 +669,7 @@ namespace BackgroundSwitcher
                     // jpeg is being problematic
                     try
                     {
-                        ImageUtilities.SaveImage(varj, Globals.TempBitmap, ImageFormat.Bmp);
+                        ImageUtilities.SaveImage(montage, Globals.TempBitmap, ImageFormat.Bmp);
                     }
                     catch (System.Runtime.InteropServices.ExternalException ex)
                     {

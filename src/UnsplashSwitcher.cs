@@ -48,11 +48,11 @@ namespace BackgroundSwitcher
             do
             {
                 int number = Utilities.RandomNumber(0, sourcestosearch.Count);
-                UnsplashPhotoSet z = sourcestosearch[number];
+                UnsplashPhotoSet current_set = sourcestosearch[number];
 
                 try
                 {
-                    switch (z.SearchType)
+                    switch (current_set.SearchType)
                     {
                         case UnsplashSource.Newest:
                         picturesfound.AddRange(_splash.GetNewest());
@@ -62,22 +62,22 @@ namespace BackgroundSwitcher
                         break;
                         case UnsplashSource.SearchTerms:
 
-                        picturesfound.AddRange(_splash.SearchForPhotos(z.SearchTerms, z.SearchColour));
+                        picturesfound.AddRange(_splash.SearchForPhotos(current_set.SearchTerms, current_set.SearchColour));
                         
                         break;
                         case UnsplashSource.UserNewest:
-                        picturesfound.AddRange(_splash.GetUsersNewestPhotos(z.UserName));
+                        picturesfound.AddRange(_splash.GetUsersNewestPhotos(current_set.UserName));
                         break;
                         case UnsplashSource.UserPopular:
-                        picturesfound.AddRange(_splash.GetUsersMostPopularPhotos(z.UserName));
+                        picturesfound.AddRange(_splash.GetUsersMostPopularPhotos(current_set.UserName));
                         break;
                         case UnsplashSource.UserLikes:
-                        picturesfound.AddRange(_splash.GetUsersLikes(z.UserName));
+                        picturesfound.AddRange(_splash.GetUsersLikes(current_set.UserName));
                         break;
                         case UnsplashSource.UserCollection:
                         // Both collection kinds read the same FeaturedCollection field.
                         case UnsplashSource.FeaturedCollection:
-                        picturesfound.AddRange(_splash.GetPhotosFromCollection(z.FeaturedCollection));
+                        picturesfound.AddRange(_splash.GetPhotosFromCollection(current_set.FeaturedCollection));
                         break;
                     }
                 }
@@ -99,7 +99,7 @@ namespace BackgroundSwitcher
 
                 // The source is removed even after an exception, so each enabled source is queried
                 // exactly once, in random order, and the loop always ends.
-                sourcestosearch.Remove(z);
+                sourcestosearch.Remove(current_set);
             } while (sourcestosearch.Count > 0);
 
 
@@ -127,56 +127,56 @@ namespace BackgroundSwitcher
         {
             // The cast expects a photo produced by this switcher's GetPhotos; any other IPhoto
             // type throws InvalidCastException.
-            UnsplashPhoto a = (UnsplashPhoto)iphoto;
-            _splash.DownloadPing(a);
+            UnsplashPhoto photo = (UnsplashPhoto)iphoto;
+            _splash.DownloadPing(photo);
         }
 
         public override Size GetPhotoSize(IPhoto iphoto)
         {
-            UnsplashPhoto a = (UnsplashPhoto)iphoto;
-            return new Size(a.Width, a.Height);
+            UnsplashPhoto photo = (UnsplashPhoto)iphoto;
+            return new Size(photo.Width, photo.Height);
         }
 
         public override string GetPhotoAuthor(IPhoto iphoto)
         {
-            UnsplashPhoto a = (UnsplashPhoto)iphoto;
-            return a.UserFullName;
+            UnsplashPhoto photo = (UnsplashPhoto)iphoto;
+            return photo.UserFullName;
         }
 
         public override bool DownloadFullSizePicture(IPhoto iphoto, Rectangle screen_size)
         {
-            UnsplashPhoto a = iphoto as UnsplashPhoto;
-            DownloadFullSizePicture(a.FullSize);
+            UnsplashPhoto photo = iphoto as UnsplashPhoto;
+            DownloadFullSizePicture(photo.FullSize);
             return true;
         }
 
         public override Stream DownloadThumbnailToStream(IPhoto iphoto)
         {
-            UnsplashPhoto a = iphoto as UnsplashPhoto;
+            UnsplashPhoto photo = iphoto as UnsplashPhoto;
             // A skipped picture is reported by throwing this switcher's exception type rather than
             // by returning null.
             if (ShouldThisPictureBeSkipped(iphoto))
                 throw new UnsplashException();
 
-            return DownloadPictureToStream(a.Thumbnail);
+            return DownloadPictureToStream(photo.Thumbnail);
         }
 
         public override Stream DownloadQuarterScreenToStream(IPhoto iphoto)
         {
-            UnsplashPhoto a = iphoto as UnsplashPhoto;
+            UnsplashPhoto photo = iphoto as UnsplashPhoto;
             if (ShouldThisPictureBeSkipped(iphoto))
                 throw new UnsplashException();
 
-            return DownloadPictureToStream(a.MediumSize);
+            return DownloadPictureToStream(photo.MediumSize);
         }
 
         public override Stream DownloadFullSizePictureToStream(IPhoto iphoto)
         {
-            UnsplashPhoto a = iphoto as UnsplashPhoto;
+            UnsplashPhoto photo = iphoto as UnsplashPhoto;
             if (ShouldThisPictureBeSkipped(iphoto))
                 throw new UnsplashException();
 
-            return DownloadPictureToStream(a.FullSize);
+            return DownloadPictureToStream(photo.FullSize);
         }
 
         public override bool CanSwitch
