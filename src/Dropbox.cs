@@ -532,10 +532,10 @@ namespace BackgroundSwitcher
         /// </summary>
         private void CheckResponse(JsonObject results)
         {
-            var enoresults = string.Format(CultureInfo.CurrentUICulture, Resources.InvalidResponse, _source);
+            var invalid_response_message = string.Format(CultureInfo.CurrentUICulture, Resources.InvalidResponse, _source);
             if (results == null)
             {
-                throw new DropboxException(enoresults);
+                throw new DropboxException(invalid_response_message);
             }
             if (results.ContainsKey("error_summary") && results["error_summary"] != null)
             {

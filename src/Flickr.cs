@@ -1530,8 +1530,8 @@ namespace BackgroundSwitcher
       Match m = Regex.Match(tags, sp_pattern);
       while(m != null && m.Value.Length != 0)
       {
-        string new_var = Regex.Replace (m.Value, @",", " ");
-        tags = Regex.Replace (tags, m.Value, new_var);
+        string restored_phrase = Regex.Replace (m.Value, @",", " ");
+        tags = Regex.Replace (tags, m.Value, restored_phrase);
         m = m.NextMatch();
       }
 

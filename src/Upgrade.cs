@@ -413,9 +413,9 @@ namespace BackgroundSwitcher
                 {
                     try
                     {
-                        using (Vladstudio stdio = new Vladstudio(settings.vladstudio_keycode))
+                        using (Vladstudio vlad = new Vladstudio(settings.vladstudio_keycode))
                         {
-                            VladUser user = stdio.GetUserInfo();
+                            VladUser user = vlad.GetUserInfo();
                             settings.vladstudio_premium = user.IsPremium;
                             
                             if (!user.IsPremium)
