@@ -91,17 +91,17 @@ namespace BackgroundSwitcher
             for( int i = 0; i < file_names.Count; ++i )
             {
                 DownloadedPhoto photo = file_names[i] as DownloadedPhoto;
-                bool found_entry = true;
+                bool is_new_entry = true;
                 foreach (FileListMapEntry entry in map )
                 {
                     if (String.Compare(entry.file_name, photo.FileName, true, CultureInfo.InvariantCulture) == 0)
                     {
-                        found_entry = false;
+                        is_new_entry = false;
                         entry.cached_time = now;
                         break;
                     }
                 }
-                if (found_entry)
+                if (is_new_entry)
                 {
                     FileListMapEntry entry = new FileListMapEntry();
                     entry.file_name = photo.FileName;

@@ -332,12 +332,12 @@ namespace BackgroundSwitcher {
         /// Adds the pictures of one folder to the set, from the cache when it holds a non-empty
         /// listing, otherwise by crawling the disk.
         /// </summary>
-        private void GetPicturesFromFolder(string folder, bool recurse, HashSet<string> folder_list) {
+        private void GetPicturesFromFolder(string folder, bool recurse, HashSet<string> found_pictures) {
             // look in the cache first.
             NameValueCollection key = new NameValueCollection();
             key.Add("folder", folder);
             key.Add("recurse", recurse.ToString());
-            bool is_cache_empty = true;
+            bool from_cache = true;
 
             System.Collections.Generic.List<FolderPhotoLookup> data = new FolderListCache().Find(key);
 
@@ -348,7 +348,7 @@ namespace BackgroundSwitcher {
             // A cached listing with no pictures counts as a miss, so a folder that was cached
             // empty is crawled again.
             if (null == data || data[0].Pictures.Count == 0) {
-                is_cache_empty = false;
+                from_cache = false;
                 FolderPhotoLookup protodata = new FolderPhotoLookup();
                 FolderPictureFinder.AddPicturesInThisFolder(this.Worker,
                                                             delegate(string[] pictures) {
@@ -357,11 +357,11 @@ namespace BackgroundSwitcher {
                 data = new System.Collections.Generic.List<FolderPhotoLookup> {protodata};
             }
             
-            folder_list.AddRange(data[0].Pictures.ToArray());
+            found_pictures.AddRange(data[0].Pictures.ToArray());
 
             // if there was no cache to start with (just finished crawling the filesystem), then
             // cache the results.
-            if (!is_cache_empty && data[0].Pictures.Count >= Globals.Settings.watch_cache_folder_picture_count_threshold) {
+            if (!from_cache && data[0].Pictures.Count >= Globals.Settings.watch_cache_folder_picture_count_threshold) {
                 new FolderListCache().Add(key, data);
             }
         }

@@ -70,15 +70,15 @@ namespace BackgroundSwitcher
 
             // update the map cache time of the existing file or
             // add the new one if not already present
-            bool file_present = true;
-            // file_present becomes false when the file is already listed, and only then is no new
+            bool is_new_entry = true;
+            // is_new_entry becomes false when the file is already listed, and only then is no new
             // entry appended.
             ArrayList to_remove = new ArrayList();
             foreach (PhotoCacheMapEntry entry in new_map)
             {
                 if (string.Compare(entry.file_name, file_name, true, CultureInfo.InvariantCulture) == 0)
                 {
-                    file_present = false;
+                    is_new_entry = false;
                     // The matched entry gets the new time, so it can never fail the expiry check
                     // below.
                     entry.cached_time = cached_time;
@@ -106,7 +106,7 @@ namespace BackgroundSwitcher
             }
 
             // add the new one to the end if required
-            if (file_present)
+            if (is_new_entry)
             {
                 PhotoCacheMapEntry new_entry = new PhotoCacheMapEntry();
                 new_entry.file_name = file_name;
