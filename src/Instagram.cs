@@ -169,10 +169,10 @@ namespace BackgroundSwitcher
 
                             if (images.ContainsKey("standard_resolution") && images["standard_resolution"] != null)
                             {
-                                var thumb = images["standard_resolution"] as JsonObject;
-                                p.FullSize = thumb["url"].ToString();
-                                p.Width    = int.Parse(thumb["width"].ToString());
-                                p.Height   = int.Parse(thumb["height"].ToString());
+                                var standard = images["standard_resolution"] as JsonObject;
+                                p.FullSize = standard["url"].ToString();
+                                p.Width    = int.Parse(standard["width"].ToString());
+                                p.Height   = int.Parse(standard["height"].ToString());
                             }
 
                             if (j.ContainsKey("caption") && j["caption"] != null)

@@ -490,12 +490,11 @@ namespace BackgroundSwitcher
 
                 else if (msg.Msg == WM_NOTIFYCALLBACK)
                 {
-                    // The names are crossed: wparam holds LParam, which carries the mouse or
-                    // balloon event, and lparam holds WParam, which carries the icon id.
-                    int wparam = (int)msg.LParam;
-                    int lparam = (int)msg.WParam;
+                    // LParam carries the mouse or balloon event, and WParam the icon id.
+                    int notify_event = (int)msg.LParam;
+                    int icon_id = (int)msg.WParam;
 
-                    switch (wparam)
+                    switch (notify_event)
                     {
                         // These events are accepted but ignored. Only button-up, double-click,
                         // right-button-up and balloon-click raise events.
@@ -520,28 +519,28 @@ namespace BackgroundSwitcher
                         case WM_LBUTTONUP:
                             if (ClickNotify != null)
                             {
-                                ClickNotify(this, lparam);
+                                ClickNotify(this, icon_id);
                             }
                             break;
 
                         case WM_LBUTTONDBLCLK:
                             if (DoubleClickNotify != null)
                             {
-                                DoubleClickNotify(this, lparam);
+                                DoubleClickNotify(this, icon_id);
                             }
                             break;
 
                         case WM_RBUTTONUP:
                             if (RightClickNotify != null)
                             {
-                                RightClickNotify(this, lparam);
+                                RightClickNotify(this, icon_id);
                             }
                             break;
 
                         case NIN_BALLOONUSERCLICK:
                             if (ClickBalloonNotify != null)
                             {
-                                ClickBalloonNotify(this, lparam);
+                                ClickBalloonNotify(this, icon_id);
                             }
                             break;
                     }

@@ -52,42 +52,38 @@ namespace BackgroundSwitcher
 
         public List<PexelsPhoto> GetCurated()
         {
-            NameValueCollection nvpHeader = new NameValueCollection();
-            nvpHeader.Add("method", "curated");
-            List<PexelsPhoto> rph = GetPhotos(nvpHeader);
-            return rph;
+            NameValueCollection parameters = new NameValueCollection();
+            parameters.Add("method", "curated");
+            return GetPhotos(parameters);
         }
 
         public List<PexelsPhoto> SearchForPhotos(string terms)
         {
-            NameValueCollection nvpHeader = new NameValueCollection();
+            NameValueCollection parameters = new NameValueCollection();
 
-            nvpHeader.Add("method", "search");
-            nvpHeader.Add("query", terms);
-            List<PexelsPhoto> rph = GetPhotos(nvpHeader);
-            return rph;
+            parameters.Add("method", "search");
+            parameters.Add("query", terms);
+            return GetPhotos(parameters);
         }
 
         public List<PexelsCollection> GetFeaturedCollections()
         {
-            NameValueCollection nvpHeader = new NameValueCollection();
+            NameValueCollection parameters = new NameValueCollection();
 
-            nvpHeader.Add("method", "collections/featured");
+            parameters.Add("method", "collections/featured");
 
-            List<PexelsCollection> rph = GetCollections(nvpHeader);
-            return rph;
+            return GetCollections(parameters);
         }
 
         public List<PexelsPhoto> GetPhotosFromCollection(PexelsCollection collection)
         {
-            NameValueCollection nvpHeader = new NameValueCollection();
+            NameValueCollection parameters = new NameValueCollection();
 
             // The collection id goes into the URL path, for example "collections/abc" for Id
             // "abc".
-            nvpHeader.Add("method", string.Format(CultureInfo.InvariantCulture, "collections/{0}", collection.Id));
-            nvpHeader.Add("type", "photos");
-            List<PexelsPhoto> rph = GetPhotos(nvpHeader);
-            return rph;
+            parameters.Add("method", string.Format(CultureInfo.InvariantCulture, "collections/{0}", collection.Id));
+            parameters.Add("type", "photos");
+            return GetPhotos(parameters);
         }
 
         public List<PexelsCollection> GetCollections(NameValueCollection parameters)
@@ -97,14 +93,14 @@ namespace BackgroundSwitcher
             NameValueCollection localParameters = new NameValueCollection(parameters);
 
             var cache = new PexelsCollectionCache();
-            List<PexelsCollection> cachedPhotos = cache.Find(parameters);
+            List<PexelsCollection> cachedCollections = cache.Find(parameters);
 
-            if (cachedPhotos != null)
+            if (cachedCollections != null)
             {
-                return cachedPhotos;
+                return cachedCollections;
             }
 
-            var photos = new List<PexelsCollection>();
+            var collections = new List<PexelsCollection>();
 
             int pageNum = 0;
             // 80 per page. Because this uses Add, calling again with the same collection would
@@ -162,7 +158,7 @@ namespace BackgroundSwitcher
                                         // be chosen as a source.
                                         if (collection.PhotoCount > 0)
                                         {
-                                            photos.Add(collection);
+                                            collections.Add(collection);
                                         }
                                     }
                                 }
@@ -172,13 +168,13 @@ namespace BackgroundSwitcher
                 }
 
             }
-            while ((photos.Count < _max_collections) && (results.ContainsKey("next_page")) && (results["next_page"] != null));
+            while ((collections.Count < _max_collections) && (results.ContainsKey("next_page")) && (results["next_page"] != null));
 
             // The result is cached even when it is empty, so an empty answer is reused until the
             // cache expires.
-            cache.Add(localParameters, photos);
+            cache.Add(localParameters, collections);
 
-            return photos;
+            return collections;
         }
 
         private List<PexelsPhoto> GetPhotos(NameValueCollection parameters)
@@ -401,8 +397,7 @@ namespace BackgroundSwitcher
                         req.Headers.Add("Authorization", URLsAndKeys.PexelsAPIKey);
                     };
 
-                string response = WebConnection.ResponseToString(WebConnection.MakeRequest(request, _proxy, onModifyRequest));
-                return response;
+                return WebConnection.ResponseToString(WebConnection.MakeRequest(request, _proxy, onModifyRequest));
             }
             catch (WebConnectionException ex)
             {
