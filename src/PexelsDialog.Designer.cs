@@ -191,7 +191,7 @@ namespace BackgroundSwitcher
             this.Name = "PexelsDialog";
             this.ShowInTaskbar = false;
             this.Text = "###";
-            this.Load += new System.EventHandler(this.UnsplashDialog_Load);
+            this.Load += new System.EventHandler(this.PexelsDialog_Load);
             this._group_box.ResumeLayout(false);
             this._group_box.PerformLayout();
             this._flow_panel.ResumeLayout(false);

@@ -53,7 +53,7 @@ namespace BackgroundSwitcher
 
         protected override string TopicURL { get { return Help.PexelsDialog; } }
 
-        private void UnsplashDialog_Load(object sender, EventArgs e)
+        private void PexelsDialog_Load(object sender, EventArgs e)
         {
             _loading = true;
             // Taken before any panel is hidden, so its height includes every panel. UpdatePanels
@@ -131,8 +131,8 @@ namespace BackgroundSwitcher
                 List<PexelsCollection> collections = new List<PexelsCollection>();
                 // The client is disposed straight after the fetch. Only the copied list is used
                 // afterwards.
-                using (Pexels fs = new Pexels(WebConnection.GetCustomProxy(_connection_settings)))
-                    collections.AddRange(fs.GetFeaturedCollections());
+                using (Pexels pexels = new Pexels(WebConnection.GetCustomProxy(_connection_settings)))
+                    collections.AddRange(pexels.GetFeaturedCollections());
                 using (PhotoSetDialog dlg = new PhotoSetDialog(new System.Collections.ArrayList(collections)))
                 {
                     dlg.SetId = CurrentCollection.Id;
@@ -181,9 +181,9 @@ namespace BackgroundSwitcher
             {
                 // Only Enabled survives. Fields from the previously used mode are not carried
                 // over.
-                bool test = PhotoSet.Enabled;
+                bool enabled = PhotoSet.Enabled;
                 PhotoSet = new PexelsPhotoSet();
-                PhotoSet.Enabled = test;
+                PhotoSet.Enabled = enabled;
                 switch (_source_combo.SelectedIndex)
                 {
                     case 0:
