@@ -117,8 +117,8 @@ namespace BackgroundSwitcher
             // Curated mode hides both 26 px panels, so the form is 52 px shorter than its original
             // height.
             int height = _original_size.Height;
-            if (!this._search_panel.Visible) height -= _search_panel.Height;
-            if (!this._collection_panel.Visible) height -= _collection_panel.Height;
+            if (_source_combo.SelectedIndex != 1) height -= _search_panel.Height;
+            if (_source_combo.SelectedIndex != 2) height -= _collection_panel.Height;
             this.Height = height;
         }
 
