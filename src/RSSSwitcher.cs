@@ -46,11 +46,11 @@ namespace BackgroundSwitcher
                 {
                     // The index must stay below Count for the lookup below.
                     int index = Utilities.RandomNumber(0, enabled_rss_feeds.Count);
-                    RSSFeedSet url = enabled_rss_feeds[index];
+                    RSSFeedSet rss_feed = enabled_rss_feeds[index];
 
                     try
                     {
-                        all_photos.AddRange(feed.GetPhotosFromURL(url.URL));
+                        all_photos.AddRange(feed.GetPhotosFromURL(rss_feed.URL));
                     }
                     catch (RSSException error)
                     {
@@ -70,7 +70,7 @@ namespace BackgroundSwitcher
 
                     // Every feed is removed whether or not it succeeded, which guarantees the loop
                     // ends.
-                    enabled_rss_feeds.Remove(url);
+                    enabled_rss_feeds.Remove(rss_feed);
                 }
             }
 

@@ -366,19 +366,17 @@ namespace BackgroundSwitcher
         private bool GetPicturesStandard(List<BackgroundSwitcherSettingsPicture> pictures, List<Rectangle> screen_sizes, int pictures_to_download, List<SwitchPhoto> photos,
             BackgroundWorker worker, DoWorkEventArgs e)
         {
-            bool ret_val = GetPicturesStandardImpl(pictures, screen_sizes, pictures_to_download, photos, worker, e);
-
-            return ret_val;
+            return GetPicturesStandardImpl(pictures, screen_sizes, pictures_to_download, photos, worker, e);
         }
 
         private bool GetPicturesStandardImpl(List<BackgroundSwitcherSettingsPicture> pictures, List<Rectangle> screen_sizes, int pictures_to_download, List<SwitchPhoto> photos,
             BackgroundWorker worker, DoWorkEventArgs e)
         {
-            // photos_to_remove is the original pool minus photos already used this round. After
+            // unused_photos is the original pool minus photos already used this round. After
             // each success the pool is rebuilt from it, so photos rejected for one screen become
             // candidates again for the next. Those rejections include failed size checks, skips
             // and duplicates.
-            List<SwitchPhoto> photos_to_remove = new List<SwitchPhoto>(photos);
+            List<SwitchPhoto> unused_photos = new List<SwitchPhoto>(photos);
             // Stops when enough pictures are found or the candidates run out. It returns true even
             // with fewer than requested; the caller throws only when none were found.
             while (pictures.Count < pictures_to_download && photos.Count > 0)
@@ -495,10 +493,10 @@ namespace BackgroundSwitcher
                     BackgroundPictures.Temp.Add(Globals.TempJpeg, true);
 
                     pictures.Add(background);
-                    photos_to_remove.Remove(photo);
+                    unused_photos.Remove(photo);
 
                     photos.Clear();
-                    photos.AddRange(photos_to_remove);
+                    photos.AddRange(unused_photos);
                 }
                 else
                 {
@@ -583,22 +581,22 @@ namespace BackgroundSwitcher
         {
             // The generator is disposed only after GetMontagePictures returns, which is the only
             // place its delegates are called.
-            using (IMontageGenerator pgen = new SnapshotScrapbook())
+            using (IMontageGenerator generator = new SnapshotScrapbook())
             {
                 return GetMontagePictures(pictures, pictures_to_download, photos, worker, e, Resources.SnapshotScrapbook,
-                    pgen.CalculatePhotosNeeded,
-                    pgen.CreateMontage,
+                    generator.CalculatePhotosNeeded,
+                    generator.CreateMontage,
                     true);
             }
         }
 
         private bool GetPicturesForMontage(List<BackgroundSwitcherSettingsPicture> pictures, int pictures_to_download, List<SwitchPhoto> photos, BackgroundWorker worker, DoWorkEventArgs e)
         {
-            using (IMontageGenerator pgen = new PhotoCollage())
+            using (IMontageGenerator generator = new PhotoCollage())
             {
                 return GetMontagePictures(pictures, pictures_to_download, photos, worker, e, Resources.MontageTitle,
-                    pgen.CalculatePhotosNeeded,
-                    pgen.CreateMontage,
+                    generator.CalculatePhotosNeeded,
+                    generator.CreateMontage,
                     true);
             }
         }
@@ -616,7 +614,7 @@ namespace BackgroundSwitcher
             int screen_count = 0;
             ArrayList photo_thumbnails = new ArrayList();
             IScreen[] screens = Screen2.AllScreens;
-            List<SwitchPhoto> photos_to_remove = new List<SwitchPhoto>(photos);
+            List<SwitchPhoto> all_photos = new List<SwitchPhoto>(photos);
             while (pictures.Count < backgrounds && photos.Count > 0)
             {
                 List<DownloadedPhoto> montage_pics = new List<DownloadedPhoto>();
@@ -693,7 +691,7 @@ namespace BackgroundSwitcher
                 if (photos.Count < photos_to_get)
                 {
                     photos.Clear();
-                    photos.AddRange(photos_to_remove);
+                    photos.AddRange(all_photos);
                 }
             }
 

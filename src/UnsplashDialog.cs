@@ -442,28 +442,28 @@ namespace BackgroundSwitcher
             // At designer sizes each panel is 26 high. With the search source, the user, sort and
             // collection panels are hidden, so the form ends 3 × 26 = 78 shorter than its original
             // height.
-            var delta = _original_size.Height;
+            var height = _original_size.Height;
             if (_source_combo.SelectedIndex != 2)
             {
-                delta -= _search_panel.Height;
+                height -= _search_panel.Height;
             }
             if (_source_combo.SelectedIndex != 2)
             {
-                delta -= _colour_panel.Height;
+                height -= _colour_panel.Height;
             }
             if (_source_combo.SelectedIndex != 3)
             {
-                delta -= _sort_panel.Height;
+                height -= _sort_panel.Height;
             }
             if (_source_combo.SelectedIndex != 3)
             {
-                delta -= _user_panel.Height;
+                height -= _user_panel.Height;
             }
             if (!(_source_combo.SelectedIndex == 4 || (_source_combo.SelectedIndex == 3 && _sort_combo.SelectedIndex == 3)))
             {
-                delta -= _collection_panel.Height;
+                height -= _collection_panel.Height;
             }
-            Height = delta;
+            Height = height;
         }
 
         /// <summary>
