@@ -249,7 +249,7 @@ namespace BackgroundSwitcher
 
         #region Event handlers
 
-        private void _smugmug_link_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
+        private void _link_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
             LaunchURL(e.Link.LinkData.ToString());
         }
@@ -566,7 +566,7 @@ namespace BackgroundSwitcher
             this._link.TabStop = true;
             this._link.Text = "###";
             this._link.VisitedLinkColor = System.Drawing.Color.Blue;
-            this._link.LinkClicked += new LinkLabelLinkClickedEventHandler(this._smugmug_link_LinkClicked);
+            this._link.LinkClicked += new LinkLabelLinkClickedEventHandler(this._link_LinkClicked);
             //
             // FacebookDialog
             //

@@ -340,7 +340,7 @@ namespace BackgroundSwitcher
             // unsigned page-1 request. It includes user and sk, so each account gets its own
             // entry.
             NameValueCollection params_to_cache = new NameValueCollection(parameters);
-            int begin_page = 0;
+            int current_page = 0;
 
             // A cache hit returns without any network request.
             List<LastFmPhoto> photos = new LastFmPhotoCache().Find(params_to_cache);
@@ -358,8 +358,8 @@ namespace BackgroundSwitcher
             // non-ok status on any page throws.
             do
             {
-                begin_page++;
-                parameters["page"] = begin_page.ToString();
+                current_page++;
+                parameters["page"] = current_page.ToString();
 
                 // The signature covers every parameter except itself, so the previous page's
                 // api_sig must be gone before signing again.
@@ -414,7 +414,7 @@ namespace BackgroundSwitcher
 
             } while (photos.Count < _max_photos &&
                 long.TryParse(doc.DocumentElement.FirstChild.Attributes["totalPages"].InnerText, out long totalpages) &&
-                totalpages > begin_page);
+                totalpages > current_page);
 
             // Reached only when every page returned ok. A thrown error leaves nothing cached.
             new LastFmPhotoCache().Add(params_to_cache, photos);

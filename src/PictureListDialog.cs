@@ -608,45 +608,45 @@ namespace BackgroundSwitcher
 
         private void _up_button_Click(object sender, EventArgs e)
         {
-            int prev = GetFirstSelectedImage();
+            int selected = GetFirstSelectedImage();
 
             // The first row can't move up. The bounds are checked against both the rows and the
             // pictures.
-            if (prev > 0 && prev < _compact_files_list.Items.Count && prev < PicturesList.pictures.Count && prev != -1)
+            if (selected > 0 && selected < _compact_files_list.Items.Count && selected < PicturesList.pictures.Count && selected != -1)
             {
-                BackgroundSwitcherSettingsPicture spc = PicturesList.pictures[prev];
+                BackgroundSwitcherSettingsPicture spc = PicturesList.pictures[selected];
 
                 // The move is done as a remove followed by an insert one place earlier. Both
                 // collections change together, so they stay aligned.
-                RemovePicture(prev);
+                RemovePicture(selected);
 
-                AddPicture(prev - 1, spc);
+                AddPicture(selected - 1, spc);
 
                 _compact_files_list.SelectedItems.Clear();
-                _compact_files_list.Items[prev - 1].Selected = true;
-                _compact_files_list.Items[prev - 1].Focused = true;
-                _compact_files_list.EnsureVisible(prev - 1);
+                _compact_files_list.Items[selected - 1].Selected = true;
+                _compact_files_list.Items[selected - 1].Focused = true;
+                _compact_files_list.EnsureVisible(selected - 1);
                 _compact_files_list.Select();
             }
         }
 
         private void _down_button_Click(object sender, EventArgs e)
         {
-            int next = GetFirstSelectedImage();
+            int selected = GetFirstSelectedImage();
 
             // The last row can't move down, and -1 means nothing is selected.
-            if (next < _compact_files_list.Items.Count - 1 && next < PicturesList.pictures.Count - 1 && next != -1)
+            if (selected < _compact_files_list.Items.Count - 1 && selected < PicturesList.pictures.Count - 1 && selected != -1)
             {
-                BackgroundSwitcherSettingsPicture spc = PicturesList.pictures[next];
+                BackgroundSwitcherSettingsPicture spc = PicturesList.pictures[selected];
 
-                RemovePicture(next);
+                RemovePicture(selected);
 
-                AddPicture(next + 1, spc);
+                AddPicture(selected + 1, spc);
 
                 _compact_files_list.SelectedItems.Clear();
-                _compact_files_list.Items[next + 1].Selected = true;
-                _compact_files_list.Items[next + 1].Focused = true;
-                _compact_files_list.EnsureVisible(next + 1);
+                _compact_files_list.Items[selected + 1].Selected = true;
+                _compact_files_list.Items[selected + 1].Focused = true;
+                _compact_files_list.EnsureVisible(selected + 1);
                 _compact_files_list.Select();
             }
         }

@@ -57,8 +57,8 @@ namespace BackgroundSwitcher
             // first, a failure of the third raises the error.
             while (sets.Count > 0)
             {
-                int randomSet = Utilities.RandomNumber(0, sets.Count);
-                var set = sets[randomSet];
+                int index = Utilities.RandomNumber(0, sets.Count);
+                var set = sets[index];
                 try
                 {
                     photos.AddRange(_pix.GetPhotos(set));

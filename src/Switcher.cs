@@ -1102,9 +1102,9 @@ namespace BackgroundSwitcher
                                             Utilities.IsStringEmpty(picture.Name) ? "" : " - '" + picture.Name + "' -");
 
             // The format gets {0} the title, {1} the body text and {2} the picture location.
-            string encoded = string.Format(CultureInfo.InvariantCulture, URLsAndKeys.MailToLink, Resources.SendPictureTitle, contents, picture.Location);
+            string mailto_link = string.Format(CultureInfo.InvariantCulture, URLsAndKeys.MailToLink, Resources.SendPictureTitle, contents, picture.Location);
 
-            Process.Start(encoded);
+            Process.Start(mailto_link);
         }
 
         void SendToTwitter()

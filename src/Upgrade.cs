@@ -1421,23 +1421,23 @@ namespace BackgroundSwitcher
                 int.TryParse(interval_parts[0], out amt);
 
                 bool valid_time_type = false;
-                string whole_str = interval_parts[1].ToString();
-                if (string.Compare(whole_str, @"SECOND(S)", true, CultureInfo.InvariantCulture) == 0)
+                string unit = interval_parts[1];
+                if (string.Compare(unit, @"SECOND(S)", true, CultureInfo.InvariantCulture) == 0)
                 {
                     seconds = amt;
                     valid_time_type = true;
                 }
-                else if (string.Compare(whole_str, @"MINUTE(S)", true, CultureInfo.InvariantCulture) == 0)
+                else if (string.Compare(unit, @"MINUTE(S)", true, CultureInfo.InvariantCulture) == 0)
                 {
                     minutes = amt;
                     valid_time_type = true;
                 }
-                else if (string.Compare(whole_str, @"HOUR(S)", true, CultureInfo.InvariantCulture) == 0)
+                else if (string.Compare(unit, @"HOUR(S)", true, CultureInfo.InvariantCulture) == 0)
                 {
                     hours = amt;
                     valid_time_type = true;
                 }
-                else if (string.Compare(whole_str, @"DAY(S)", true, CultureInfo.InvariantCulture) == 0)
+                else if (string.Compare(unit, @"DAY(S)", true, CultureInfo.InvariantCulture) == 0)
                 {
                     days = amt;
                     valid_time_type = true;

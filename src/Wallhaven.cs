@@ -150,11 +150,11 @@ namespace BackgroundSwitcher
 
             // The copy is taken before the page parameter is added, so one cache key covers every
             // page of a search.
-            var cached_results = new NameValueCollection(parameters);
-            var cached_photos = new WallhavenPhotoCache();
+            var cache_parameters = new NameValueCollection(parameters);
+            var cache = new WallhavenPhotoCache();
 
             // Null means the search is not cached.
-            List<WallhavenPhoto> photos = cached_photos.Find(cached_results);
+            List<WallhavenPhoto> photos = cache.Find(cache_parameters);
             if (photos != null)
             {
                 return photos;
@@ -237,7 +237,7 @@ namespace BackgroundSwitcher
             }
             while (photos.Count < num_photos);
 
-            cached_photos.Add(cached_results, photos);
+            cache.Add(cache_parameters, photos);
 
             return photos;
         }

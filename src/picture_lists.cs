@@ -80,8 +80,8 @@ namespace BackgroundSwitcher
 
         public override bool Equals(object obj)
         {
-            PicturesList comparer = obj as PicturesList;
-            return (this == comparer);
+            PicturesList rhs = obj as PicturesList;
+            return (this == rhs);
         }
 
         public override int GetHashCode()
