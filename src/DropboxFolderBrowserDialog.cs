@@ -45,7 +45,7 @@ namespace BackgroundSwitcher
         /// </summary>
         void DropboxFolderBrowserDialog_Resize(object sender, EventArgs e)
         {
-            var scroll_width = Convert.ToInt32(Math.Round((double)_ok_button.Height));
+            var scroll_width = _ok_button.Height;
             _folder_list.Columns[0].Width = _folder_list.Width - scroll_width;
         }
 

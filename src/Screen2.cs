@@ -91,35 +91,35 @@ namespace BackgroundSwitcher
                 if (force_left_most_screen_to_zero_zero && return_value.Count > 1)
                 {
                     // Find leftmost, and topmost monitors
-                    int extra_x_offest = 0;
-                    int extra_y_offest = 0;
+                    int extra_x_offset = 0;
+                    int extra_y_offset = 0;
 
                     foreach (var screen in return_value)
                     {
-                        if (screen.Bounds.Left < extra_x_offest)
+                        if (screen.Bounds.Left < extra_x_offset)
                         {
-                            extra_x_offest = screen.Bounds.Left;
+                            extra_x_offset = screen.Bounds.Left;
                         }
-                        if (screen.Bounds.Top < extra_y_offest)
+                        if (screen.Bounds.Top < extra_y_offset)
                         {
-                            extra_y_offest = screen.Bounds.Top;
+                            extra_y_offset = screen.Bounds.Top;
                         }
                     }
 
                     // Example: with monitors at x = -1920 and x = 0, the offset is 1920, and they
                     // move to 0 and 1920.
-                    extra_x_offest = -extra_x_offest;
-                    extra_y_offest = -extra_y_offest;
+                    extra_x_offset = -extra_x_offset;
+                    extra_y_offset = -extra_y_offset;
 
                     foreach (var screen in return_value)
                     {
                         Rectangle bounds = screen.Bounds;
-                        bounds.Offset(extra_x_offest, extra_y_offest);
+                        bounds.Offset(extra_x_offset, extra_y_offset);
                         screen.Bounds = bounds;
 
                         // The working area gets the same shift so it stays inside its bounds.
                         Rectangle working_area = screen.WorkingArea;
-                        working_area.Offset(extra_x_offest, extra_y_offest);
+                        working_area.Offset(extra_x_offset, extra_y_offset);
                         screen.WorkingArea = working_area;
                     }
                 }

@@ -191,8 +191,8 @@ namespace BackgroundSwitcher {
         }
 
         private void SmugMugFolders_Resize(object sender, EventArgs e) {
-            var width = (int)Math.Round((double)_ok_button.Height);
-            _folder_list.Columns[0].Width = _folder_list.Width - width;
+            var scroll_width = _ok_button.Height;
+            _folder_list.Columns[0].Width = _folder_list.Width - scroll_width;
         }
 
         protected override void Dispose(bool disposing) {

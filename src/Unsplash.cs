@@ -494,7 +494,7 @@ namespace BackgroundSwitcher {
                 if(String.Compare(key, "method", StringComparison.InvariantCultureIgnoreCase) == 0) {
                     continue;
                 }
-                url += "&" + key + "=" + HttpUtility.UrlEncode((string)parameters[key]);
+                url += "&" + key + "=" + HttpUtility.UrlEncode(parameters[key]);
             }
 
             HttpWebResponse response = null;

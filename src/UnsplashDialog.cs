@@ -93,7 +93,7 @@ namespace BackgroundSwitcher
 
             SetTextAndTooltip(_link, Resources.GoToX.FormatQuick("unsplash.com"), Resources.HomepageLinkTooltip);
             
-            _user_check_button.Image = (System.Drawing.Image)Images.tick.GetScaledImage();
+            _user_check_button.Image = Images.tick.GetScaledImage();
 
             var lang = Globals.UILanguage;
             switch (lang)

@@ -488,7 +488,7 @@ namespace BackgroundSwitcher
             {
                 if (!settings.smugmug_auth_info.IsEmpty())
                 {
-                    using (SmugMug smug = new SmugMug(settings.smugmug_auth_info, (IWebProxy)null))
+                    using (SmugMug smug = new SmugMug(settings.smugmug_auth_info, null))
                     {
                         foreach (SmugMugPhotoSet photoset in settings.smugmug_photo_sets)
                         {
@@ -1135,7 +1135,7 @@ namespace BackgroundSwitcher
                     string token = token_node.InnerText;
                     if (!string.IsNullOrEmpty(userid) && !string.IsNullOrEmpty(token))
                     {
-                        using (Flickr flickr = new Flickr((IWebProxy)null))
+                        using (Flickr flickr = new Flickr(null))
                         {
                             FlickrOAuthInfo new_info = flickr.OAuthTokenFromOldToken(token, userid);
                             settings.flickr_oauth_info = new_info;

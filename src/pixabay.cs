@@ -99,7 +99,7 @@ namespace BackgroundSwitcher
             parameters.Add("response_group", "high_resolution");
             parameters.Add("lang", "en");
             parameters.Add("image_type", "photo");
-            parameters.Add("per_page", "200");
+            parameters.Add("per_page", _max_photos.ToString(CultureInfo.InvariantCulture));
 
             // The same key is used for the lookup below and for storing the fresh result.
             NameValueCollection cache_parameters = new NameValueCollection(parameters);
