@@ -280,8 +280,7 @@ namespace BackgroundSwitcher
 
         private static List<FacebookPhoto> GetRandomPhotos(Facebook facebook, string user_id)
         {
-            List<FacebookPhoto> photos = facebook.GetPhotosFromUser(user_id);
-            return photos;
+            return facebook.GetPhotosFromUser(user_id);
         }
     }
 }

@@ -49,8 +49,7 @@ namespace BackgroundSwitcher
       }
       else if ((object.ReferenceEquals(lhs, null) == false) && (object.ReferenceEquals(rhs, null) == false))
       {
-        bool equal = (string.Compare(lhs.UserId, rhs.UserId, true, System.Globalization.CultureInfo.InvariantCulture) == 0);
-        return (equal);
+        return (string.Compare(lhs.UserId, rhs.UserId, true, System.Globalization.CultureInfo.InvariantCulture) == 0);
       }
 
       return false;

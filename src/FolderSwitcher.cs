@@ -303,9 +303,6 @@ namespace BackgroundSwitcher {
         }
 
         private static bool IsThisPictureAcceptable(string picture) {
-            FolderPhoto photo_test = new FolderPhoto();
-            photo_test.Photo = picture;
-            
             // Existence is tested on the true file name, while the image is loaded from the path
             // as given.
             if (!Utilities.IsFileThereAndVisible(FileWithContents.TrueFileName(picture))) {

@@ -324,8 +324,7 @@ namespace BackgroundSwitcher
       {
         PhotoSet.Source = GoogleMode.Category;
         // Enum.Parse throws if the combo text is not a GoogleCategory name.
-        var category = (GoogleCategory)Enum.Parse(typeof(GoogleCategory), _category_combo.Text, true);
-        PhotoSet.Category = category;
+        PhotoSet.Category = (GoogleCategory)Enum.Parse(typeof(GoogleCategory), _category_combo.Text, true);
       }
       else if (_source_combo.SelectedIndex == 5)
       {

@@ -193,8 +193,7 @@ namespace BackgroundSwitcher
             this.PhotoSet = new InstagramSet();
             this.PhotoSet.Enabled = enabled;
 
-            int index = _source_combo.SelectedIndex;
-            switch (index)
+            switch (_source_combo.SelectedIndex)
             {
                 // Any other index leaves the default source, MyFeed.
                 case 0: this.PhotoSet.Source = InstagramSource.Mine;     break;

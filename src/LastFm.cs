@@ -251,8 +251,7 @@ namespace BackgroundSwitcher
             string status = doc.DocumentElement.GetAttribute("status");
             if (String.Compare(status, "ok", StringComparison.OrdinalIgnoreCase) == 0)
             {
-                string token = doc.SelectSingleNode("//lfm/token").InnerText;
-                return token;
+                return doc.SelectSingleNode("//lfm/token").InnerText;
             }
             throw new LastFmException(GetError(doc));
         }

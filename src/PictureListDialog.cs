@@ -541,9 +541,7 @@ namespace BackgroundSwitcher
                     // run afterwards.
                     try
                     {
-                        string folder_to_search = path;
-
-                        SearchFolderForPictures(folder_to_search);
+                        SearchFolderForPictures(path);
                     }
                     catch (Exception ex)
                     {

@@ -153,16 +153,11 @@ namespace BackgroundSwitcher
                     var query = WebConnection.ResponseToString(response);
                     var nvc = HttpUtility.ParseQueryString(query);
 
-                    string token = nvc["oauth_token"];
-                    string token_secret = nvc["oauth_token_secret"];
-
-                    SmugMugOAuthInfo info = new SmugMugOAuthInfo
+                    return new SmugMugOAuthInfo
                     {
                         Token = nvc["oauth_token"],
                         TokenSecret = nvc["oauth_token_secret"]
                     };
-
-                    return info;
                 }
             }
             catch (WebConnectionException e)

@@ -173,8 +173,7 @@ namespace BackgroundSwitcher {
         private bool CheckUser(bool show_error = true) {
             try {
                 using (var smugmug = new SmugMug(AccessToken, WebConnection.GetCustomProxy(_connection_settings))) {
-                    string url = string.Empty;
-                    var user_triple = smugmug.GetUserInfo(""); // use default username
+                    smugmug.GetUserInfo(""); // use default username
                 }
                 return true;
             } catch (Exception ex) {

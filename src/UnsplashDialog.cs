@@ -95,8 +95,7 @@ namespace BackgroundSwitcher
             
             _user_check_button.Image = Images.tick.GetScaledImage();
 
-            var lang = Globals.UILanguage;
-            switch (lang)
+            switch (Globals.UILanguage)
             {
                 // For these UI languages every input control moves 40 pixels right, and the form
                 // and the user and collection panels widen by 40 to match. For example, field left
@@ -275,8 +274,7 @@ namespace BackgroundSwitcher
                 PhotoSet = new UnsplashPhotoSet();
                 PhotoSet.Enabled = enabled;
 
-                int selected_index = _source_combo.SelectedIndex;
-                switch (selected_index)
+                switch (_source_combo.SelectedIndex)
                 {
                     case 0: // 5 newest photos
                         PhotoSet.SearchType = UnsplashSource.Newest;

@@ -1137,8 +1137,7 @@ namespace BackgroundSwitcher
                     {
                         using (Flickr flickr = new Flickr(null))
                         {
-                            FlickrOAuthInfo new_info = flickr.OAuthTokenFromOldToken(token, userid);
-                            settings.flickr_oauth_info = new_info;
+                            settings.flickr_oauth_info = flickr.OAuthTokenFromOldToken(token, userid);
                         }
                     }
                 }
@@ -1663,8 +1662,6 @@ namespace BackgroundSwitcher
             foreach (string file in files)
             {
                 // move source to target
-                string source = file;
-
                 string target = Path.Combine(target_folder, Path.GetFileName(file));
                 if (File.Exists(target))
                 {
@@ -1673,7 +1670,7 @@ namespace BackgroundSwitcher
                     Utilities.DeleteFile(target);
                 }
 
-                Utilities.MoveFile(source, target);
+                Utilities.MoveFile(file, target);
             }
 
             // recursively move all folders

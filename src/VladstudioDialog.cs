@@ -236,8 +236,7 @@ namespace BackgroundSwitcher
 			// Refresh appears only once the purchase page has been opened, so the account can be
 			// rechecked after upgrading.
 			_refresh_button.Visible = true;
-			string key_formatted = string.Format(CultureInfo.InvariantCulture, URLsAndKeys.VladBuyURL, VladKeycode);
-			LaunchURL(key_formatted);
+			LaunchURL(string.Format(CultureInfo.InvariantCulture, URLsAndKeys.VladBuyURL, VladKeycode));
 		}
 
 		//  =============================================

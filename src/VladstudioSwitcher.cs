@@ -73,10 +73,8 @@ namespace BackgroundSwitcher
 				gallery_sets.Remove(current_set);
 			}
 
-			ArrayList return_arr = new ArrayList(arr);
-
 			// Shuffled so photos from different sets are mixed together.
-			return Utilities.ShuffleArrayList(return_arr);
+			return Utilities.ShuffleArrayList(new ArrayList(arr));
 		}
 
 		//  ===========================================================================

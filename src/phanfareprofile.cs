@@ -128,8 +128,7 @@ namespace BackgroundSwitcher
 			// other fields hold.
 			if ((lhs.Mode == rhs.Mode) && (lhs.Version == rhs.Version) && (lhs.Source == rhs.Source))
 			{
-				PhanfareMode subMode = lhs.Mode;
-				switch (subMode)
+				switch (lhs.Mode)
 				{
 					case PhanfareMode.NewestImages:
 						// NewestCount only counts for the newest-images mode; in any other mode it
@@ -187,8 +186,7 @@ namespace BackgroundSwitcher
 			// If it's version 1 of the profile, then just go with it.
 			if (Version == 1 || (Version == 2 && (Source == PhanfareSource.UserPhotoStream)) || (Version == 2 && AnonymousMode))
 			{
-				PhanfareMode mode = Mode;
-				switch (mode)
+				switch (Mode)
 				{
 					case PhanfareMode.Random:
 						profile = Resources.RandomPhotos;
@@ -217,8 +215,7 @@ namespace BackgroundSwitcher
 			}
 			else
 			{
-				PhanfareSource source = Source;
-				switch (source)
+				switch (Source)
 				{
 					case PhanfareSource.FriendsAndFamily:
 						profile = Resources.RandomPhotosFromFriendsAndFamily;
@@ -232,8 +229,7 @@ namespace BackgroundSwitcher
 					case PhanfareSource.SpecificRelation:
 						// Only a specific relation uses the mode; the friends and family sources
 						// always read as random photos.
-						PhanfareMode mode = Mode;
-						switch (mode)
+						switch (Mode)
 						{
 							case PhanfareMode.Random:
 								profile = String.Format(CultureInfo.CurrentCulture, Resources.RandomPhotosFromX, Relation.Name);
