@@ -78,8 +78,8 @@ namespace BackgroundSwitcher
 
         public override bool Equals(object obj)
         {
-            InstagramPhoto complex = obj as InstagramPhoto;
-            return this == complex;
+            InstagramPhoto other = obj as InstagramPhoto;
+            return this == other;
         }
 
         /// <summary>

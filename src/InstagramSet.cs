@@ -78,8 +78,8 @@ namespace BackgroundSwitcher
 
         public override bool Equals(object obj)
         {
-            InstagramSet complex = obj as InstagramSet;
-            return this == complex;
+            InstagramSet other = obj as InstagramSet;
+            return this == other;
         }
 
         public override int GetHashCode() { return this.GetHashCodeFromFields(Source, Tag); }

@@ -33,11 +33,11 @@ namespace BackgroundSwitcher
             List <InstagramPhoto> photos = new List <InstagramPhoto>();
 
             List <InstagramSet> sets = new List <InstagramSet>();
-            foreach (var p in Globals.Settings.instagram_sets)
+            foreach (var set in Globals.Settings.instagram_sets)
             {
-                if (p.Enabled)
+                if (set.Enabled)
                 {
-                    sets.Add(new InstagramSet(p));
+                    sets.Add(new InstagramSet(set));
                 }
             }
 

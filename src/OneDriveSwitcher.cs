@@ -76,16 +76,16 @@ namespace BackgroundSwitcher
                 onedrive_photo_sets.Remove(photo_set);
             }
 
-            var ht = new HashSet<string>();
+            var ids = new HashSet<string>();
             var al = new ArrayList();
 
             // Keeps the first photo seen for each UniqueIdentifier, so a photo reached through two
             // sets, such as overlapping recursive folders, is listed once before the shuffle.
             foreach (var photo in photos)
             {
-                if (!ht.Contains(photo.UniqueIdentifier))
+                if (!ids.Contains(photo.UniqueIdentifier))
                 {
-                    ht.Add(photo.UniqueIdentifier);
+                    ids.Add(photo.UniqueIdentifier);
                     al.Add(photo);
                 }
             }
