@@ -263,21 +263,25 @@ namespace BackgroundSwitcher
         /// </summary>
         private void UpdatePanels()
         {
+            // Visible reads false until the form is shown, so the height below goes by these, not
+            // by it.
+            bool mode = (_source_combo.SelectedIndex == 0);
+            bool album = (_mode_combo.SelectedIndex == 1 && _source_combo.SelectedIndex == 0);
             // Mode panel is only shown when viewing your own photos
-            _mode_panel.Visible = (_source_combo.SelectedIndex == 0);
+            _mode_panel.Visible = mode;
 
             // Album panel
-            _album_panel.Visible = (_mode_combo.SelectedIndex == 1 && _source_combo.SelectedIndex == 0);
+            _album_panel.Visible = album;
             // An empty album list (for example after a failed fetch) leaves the panel visible but
             // disabled.
             _album_panel.Enabled = (_album_combo.Items.Count > 0);
-            _refresh_button.Visible = (_mode_combo.SelectedIndex == 1 && _source_combo.SelectedIndex == 0);
+            _refresh_button.Visible = album;
 
             // Set the height
             int new_height = _original_size.Height;
-            if (_source_combo.SelectedIndex != 0)
+            if (!mode)
                 new_height -= _mode_panel.Height;
-            if (!(_mode_combo.SelectedIndex == 1 && _source_combo.SelectedIndex == 0))
+            if (!album)
                 new_height -= _album_panel.Height;
 
             this.Width = _original_size.Width;

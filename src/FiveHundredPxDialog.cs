@@ -172,15 +172,17 @@ namespace BackgroundSwitcher
 			// Exactly one of the two panels is shown, so the form always loses one panel's height.
 			// With both panels 26 high, either choice leaves the form 26 shorter than its loaded
 			// height.
-			_search_panel.Visible = _source_combo.SelectedIndex == 4;
-			_category_panel.Visible = _source_combo.SelectedIndex != 4;
+			// Visible reads false until the form is shown, so the height goes by this, not by it.
+			bool search = _source_combo.SelectedIndex == 4;
+			_search_panel.Visible = search;
+			_category_panel.Visible = !search;
 
 			var h = _original_size.Height;
 
-			if (_source_combo.SelectedIndex != 4)
+			if (!search)
 				h -= _search_panel.Height;
 
-			if (_source_combo.SelectedIndex == 4)
+			if (search)
 				h -= _category_panel.Height;
 
 			Height = h;

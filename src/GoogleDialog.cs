@@ -220,16 +220,19 @@ namespace BackgroundSwitcher
 
     private void UpdatePanels()
     {
-      _album_panel.Visible = _source_combo.SelectedIndex == 2 || _source_combo.SelectedIndex == 3;
-      _category_panel.Visible = _source_combo.SelectedIndex == 4;
+      // Visible reads false until the form is shown, so the height below goes by these, not by it.
+      bool album = _source_combo.SelectedIndex == 2 || _source_combo.SelectedIndex == 3;
+      bool category = _source_combo.SelectedIndex == 4;
+      _album_panel.Visible = album;
+      _category_panel.Visible = category;
 
       // Each hidden panel takes its height off the full height. With recent photos, both 26-pixel
       // panels are hidden, so the form is 52 pixels shorter.
       int h = _original_size.Height;
-      if (!(_source_combo.SelectedIndex == 2 || _source_combo.SelectedIndex == 3))
+      if (!album)
         h = h - _album_panel.Height;
 
-      if (_source_combo.SelectedIndex != 4)
+      if (!category)
         h = h - _category_panel.Height;
 
       Height = h;

@@ -112,13 +112,16 @@ namespace BackgroundSwitcher
                 _collection_edit.Text = string.Empty;
                 CurrentCollection = new PexelsCollection();
             }
-            this._search_panel.Visible = _source_combo.SelectedIndex == 1;
-            this._collection_panel.Visible = _source_combo.SelectedIndex == 2;
+            // Visible reads false until the form is shown, so the height goes by these, not by it.
+            bool search = _source_combo.SelectedIndex == 1;
+            bool collection = _source_combo.SelectedIndex == 2;
+            this._search_panel.Visible = search;
+            this._collection_panel.Visible = collection;
             // Curated mode hides both 26 px panels, so the form is 52 px shorter than its original
             // height.
             int height = _original_size.Height;
-            if (_source_combo.SelectedIndex != 1) height -= _search_panel.Height;
-            if (_source_combo.SelectedIndex != 2) height -= _collection_panel.Height;
+            if (!search) height -= _search_panel.Height;
+            if (!collection) height -= _collection_panel.Height;
             this.Height = height;
         }
 

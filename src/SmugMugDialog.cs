@@ -193,9 +193,11 @@ namespace BackgroundSwitcher {
         /// is always reset to the captured size.
         /// </summary>
         private void UpdatePanels() {
-            _album_panel.Visible = (_mode_combo.SelectedIndex == 1);
+            // Visible reads false until the form is shown, so the height goes by this, not by it.
+            bool album = (_mode_combo.SelectedIndex == 1);
+            _album_panel.Visible = album;
             int height = _original_size.Height;
-            if (_mode_combo.SelectedIndex != 1) { height -= _album_panel.Height; }
+            if (!album) { height -= _album_panel.Height; }
             Width = _original_size.Width;
             Height = height;
         }

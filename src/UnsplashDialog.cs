@@ -430,34 +430,39 @@ namespace BackgroundSwitcher
                 _collection_edit.Text = string.Empty;
                 CurrentCollection = new UnsplashCollection();
             }
-            _search_panel.Visible = _source_combo.SelectedIndex == 2;
+            // Visible reads false until the form is shown, so the height below goes by these, not
+            // by it.
+            bool search = _source_combo.SelectedIndex == 2;
+            bool user = _source_combo.SelectedIndex == 3;
+            bool collection = _source_combo.SelectedIndex == 4 || (user && _sort_combo.SelectedIndex == 3);
+            _search_panel.Visible = search;
             // The colour filter only applies to searches, so its panel follows the search panel.
-            _colour_panel.Visible = _source_combo.SelectedIndex == 2;
+            _colour_panel.Visible = search;
 
-            _sort_panel.Visible = _source_combo.SelectedIndex == 3;
-            _user_panel.Visible = _source_combo.SelectedIndex == 3;
-            _collection_panel.Visible = _source_combo.SelectedIndex == 4 || (_source_combo.SelectedIndex == 3 && _sort_combo.SelectedIndex == 3);
+            _sort_panel.Visible = user;
+            _user_panel.Visible = user;
+            _collection_panel.Visible = collection;
             // At designer sizes each panel is 26 high. With the search source, the user, sort and
             // collection panels are hidden, so the form ends 3 × 26 = 78 shorter than its original
             // height.
             var height = _original_size.Height;
-            if (_source_combo.SelectedIndex != 2)
+            if (!search)
             {
                 height -= _search_panel.Height;
             }
-            if (_source_combo.SelectedIndex != 2)
+            if (!search)
             {
                 height -= _colour_panel.Height;
             }
-            if (_source_combo.SelectedIndex != 3)
+            if (!user)
             {
                 height -= _sort_panel.Height;
             }
-            if (_source_combo.SelectedIndex != 3)
+            if (!user)
             {
                 height -= _user_panel.Height;
             }
-            if (!(_source_combo.SelectedIndex == 4 || (_source_combo.SelectedIndex == 3 && _sort_combo.SelectedIndex == 3)))
+            if (!collection)
             {
                 height -= _collection_panel.Height;
             }
