@@ -409,16 +409,18 @@ namespace BackgroundSwitcher
             temp.Append("}");
             string apiArgs = temp.ToString();
 
+            // Reads OauthInfo when the request is made, so a retry after a refresh carries the new
+            // token.
+            RequestModificationDelegate authorise = delegate(HttpWebRequest req)
+            {
+                string auth = string.Format(CultureInfo.InvariantCulture, "Bearer {0}", OauthInfo.AccessToken);
+                req.Headers.Add("Authorization", auth);
+                req.Headers.Add("Dropbox-API-Arg", apiArgs);
+            };
             HttpWebResponse response = null;
             try
             {
-                response = WebConnection.MakeRequest(url, _proxy, delegate(HttpWebRequest req)
-                {
-                    string auth = string.Format(CultureInfo.InvariantCulture, "Bearer {0}", OauthInfo.AccessToken);
-                    req.Headers.Add("Authorization", auth);
-                    req.Headers.Add("Dropbox-API-Arg", apiArgs);
-                }
-                );
+                response = WebConnection.MakeRequest(url, _proxy, authorise);
 
                 return WebConnection.ResponseToStream(response);
             }
@@ -442,13 +444,7 @@ namespace BackgroundSwitcher
                                 var new_token = GetRefreshToken(OauthInfo);
                                 this.TokenRefreshed = true;
                                 OauthInfo = new_token;
-                                response = WebConnection.MakeRequest(url, _proxy, delegate(HttpWebRequest req)
-                                {
-                                    string auth = string.Format(CultureInfo.InvariantCulture, "Bearer {0}", OauthInfo.AccessToken);
-                                    req.Headers.Add("Authorization", auth);
-                                    req.Headers.Add("Dropbox-API-Arg", apiArgs);
-                                }
-                                );
+                                response = WebConnection.MakeRequest(url, _proxy, authorise);
                                 return WebConnection.ResponseToStream(response);
                             }
                             catch (DropboxException)
@@ -470,13 +466,7 @@ namespace BackgroundSwitcher
                                 var new_token = GetRefreshToken(OauthInfo);
                                 this.TokenRefreshed = true;
                                 OauthInfo = new_token;
-                                response = WebConnection.MakeRequest(url, _proxy, delegate(HttpWebRequest req)
-                                {
-                                    string auth = string.Format(CultureInfo.InvariantCulture, "Bearer {0}", OauthInfo.AccessToken);
-                                    req.Headers.Add("Authorization", auth);
-                                    req.Headers.Add("Dropbox-API-Arg", apiArgs);
-                                }
-                                );
+                                response = WebConnection.MakeRequest(url, _proxy, authorise);
                                 return WebConnection.ResponseToStream(response);
                             }
                             catch (DropboxException)
