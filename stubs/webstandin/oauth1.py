@@ -1,7 +1,8 @@
 """OAuth 1.0a (RFC 5849, HMAC-SHA1) for the stand-ins of services that sign requests with it (Flickr,
 SmugMug): signature checks against the consumer secret and the token secret, and the three-legged
 sign-in (request token, an authorise page showing a verifier, access token). Tokens are kept in
-STATE/oauth1-<service>.json so that a restarted stand-in still knows them."""
+STATE/oauth1-<service>.json so that a restarted stand-in still knows them; its "old" part holds each
+user's token of the service's sign-in from before OAuth, which the service may trade for an access token."""
 import base64
 import hashlib
 import hmac
@@ -125,7 +126,32 @@ class Service:
             if error:
                 return None, core.text(401, "oauth_problem=" + enc(error))
             del data["request"][params["oauth_token"]]
-            token, secret = secrets.token_hex(16), secrets.token_hex(16)
-            data["access"][token] = {"secret": secret, "user": user}
+            fields = self._issue(data, user)
             self._save(data)
-        return {"oauth_token": token, "oauth_token_secret": secret}, None
+        return fields, None
+
+    def _issue(self, data, user):
+        token, secret = secrets.token_hex(16), secrets.token_hex(16)
+        data["access"][token] = {"secret": secret, "user": user}
+        return {"oauth_token": token, "oauth_token_secret": secret}
+
+    # ------------------------------------------------ tokens from before OAuth
+    def keep_old_tokens(self, users):
+        """Gives every user (name: fields kept beside the token) an old token, once."""
+        with _lock:
+            data = self._load()
+            old = data.setdefault("old", {})
+            for user, fields in users.items():
+                old.setdefault(user, dict(fields, token=secrets.token_hex(16)))
+            self._save(data)
+
+    def exchange_old_token(self, old_token):
+        """The fields of a new access token for the user of an old token, or None when it is unknown."""
+        with _lock:
+            data = self._load()
+            for user, entry in data.get("old", {}).items():
+                if entry["token"] == old_token:
+                    fields = self._issue(data, user)
+                    self._save(data)
+                    return fields
+        return None

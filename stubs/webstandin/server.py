@@ -18,6 +18,7 @@ Handlers: every handlers/<service>.py is loaded at start. A handler module defin
     PATHS = ["/v1/"]            # optional path prefixes; the longest match wins across handlers
     def handle(request): ...    # core.Request -> core.Response (None: 404)
     def add_arguments(parser)   # optional: its own command-line options (read core.CONFIG["args"])
+    def start()                 # optional: called once core.CONFIG is filled, before the server listens
 and builds every reply from the request and the photo library (photolib: search by file-name words,
 real sizes, resized copies, picture URLs on the handler's own image host). No canned replies.
 
@@ -285,6 +286,9 @@ def main():
     if args.print_ca:
         print(ca)
         return
+    for h in HANDLERS:
+        if hasattr(h, "start"):
+            h.start()
     server = Server(("127.0.0.1", args.port), Handler)
     port = server.server_address[1]
     if args.port_file:

@@ -58,6 +58,30 @@ namespace BackgroundSwitcher.Tests
             Assert.DoesNotContain(retired, cache => Directory.Exists(Path.Combine(Globals.ApplicationPath, cache)));
         }
 
+        /// <summary>
+        /// The stand-in keeps an old token for each Flickr user; the upgrade trades it for an OAuth
+        /// token, and the Mine profile then switches to that user's photos with no sign-in.
+        /// </summary>
+        [Fact]
+        public void AnOldFlickrTokenBecomesAnOAuthTokenOfItsUser()
+        {
+            TestEnvironment.FreshSettings();
+            TestEnvironment.UseStandIn();
+            object state;
+            Assert.True(SimpleJson.TryDeserializeObject(File.ReadAllText(Path.Combine(TestEnvironment.StandInState, "oauth1-flickr.json")), out state));
+            JsonObject snowy = (JsonObject)((JsonObject)((JsonObject)state)["old"])["snowy"];
+            string old = "<schema>17</schema><flickr_auth_info><Token>{0}</Token><UserId>" + snowy["nsid"] + "</UserId><Perms>read</Perms></flickr_auth_info>";
+            Assert.True(Upgrade(string.Format(old, "unknown")).flickr_oauth_info.IsEmpty());
+
+            Globals.Settings = Upgrade(string.Format(old, snowy["token"]));
+            Assert.Equal(snowy["nsid"], Globals.Settings.flickr_oauth_info.UserId);
+            Assert.NotEmpty(Globals.Settings.flickr_oauth_info.TokenSecret);
+            TestEnvironment.UseStandIn();
+            Globals.Settings.flickr_profiles.Add(new FlickrProfile { flickr_mode = FlickrMode.Mine, flickr_me_search_mode = FlickrMeSearchMode.All });
+            SwitchTests.Switch(SwitchAction.Next, new FlickrSwitcher());
+            Assert.Matches("^https://www.flickr.com/photos/snowy/[0-9]+/$", Globals.CurrentPictures[0].Location);
+        }
+
         [Fact]
         public void SingleSourceSettingsBecomeTheUnifiedInterface()
         {

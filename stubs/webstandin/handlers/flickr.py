@@ -13,6 +13,9 @@ set holds every picture with that word), in one collection; their favourites (an
 are other owners' pictures sharing a word with theirs. A group /groups/<name> pools the pictures
 matching the name's words. Interesting photos of a day: two thirds of the library, ordered by a hash
 of the picture and the day. The signed-in account (OAuth) is the first picture's owner.
+Every user also has a token of the sign-in from before OAuth, made at start and kept in
+STATE/oauth1-flickr.json under "old" (user name: token and NSID); flickr.auth.oauth.getAccessToken,
+signed with api_sig, trades it for an OAuth access token of that user.
 Sizes as Flickr's (s 75 and q 150 square, t 100, m 240, n 320, - 500, z 640, c 800, b 1024, h 1600,
 k 2048, o original), never larger than the original; url_o is left out of lists for pictures
 whose number is divisible by 3 (getSizes still gives the original)."""
@@ -335,6 +338,17 @@ def check_token(request):
             % (request.flickr_token, nsid(user), user, user.capitalize()))
 
 
+def old_token_exchange(request):
+    params = sorted((k, v) for k, v in request.query_list + request.form_list() if k != "api_sig")
+    expected = hashlib.md5((OAUTH.consumer_secret + "".join(k + v for k, v in params)).encode()).hexdigest()
+    if request.arg("api_sig", "").lower() != expected:
+        raise Fail(96, "Invalid signature")
+    fields = OAUTH.exchange_old_token(request.arg("auth_token", ""))
+    if fields is None:
+        raise Fail(98, "Invalid auth token")
+    return '<auth><access_token oauth_token="%(oauth_token)s" oauth_token_secret="%(oauth_token_secret)s"/></auth>' % fields
+
+
 METHODS = {
     "flickr.photos.search": search,
     "flickr.photos.getRecent": lambda r: photo_list(r, sorted(photolib.all_photos(), key=taken, reverse=True)),
@@ -356,6 +370,7 @@ METHODS = {
     "flickr.photos.getContactsPublicPhotos": contacts,
     "flickr.test.echo": lambda r: "".join("<%s>%s</%s>" % (k, escape(v), k) for k, v in r.query_list),
     "flickr.auth.oauth.checkToken": check_token,
+    "flickr.auth.oauth.getAccessToken": old_token_exchange,
 }
 
 
@@ -402,6 +417,10 @@ def page(request):
                          % (escape(p.title), escape(p.title), escape(owner(p)), quoteattr(image_url(p, "b"))))
     return core.html("<html><head><title>Flickr</title></head><body><h1>Flickr</h1><p>%s</p></body></html>"
                      % escape(request.url))
+
+
+def start():
+    OAUTH.keep_old_tokens({u: {"nsid": nsid(u)} for u in users()})
 
 
 def handle(request):
