@@ -85,7 +85,7 @@ namespace BackgroundSwitcher
                 {
                         if (photos == null || photos.Count == 0)
                         {
-                            throw new SwitcherException(string.Format(CultureInfo.CurrentCulture, Resources.SourceErrorMessageFormatter, Environment.NewLine, exerr.Message, Unsplash.Source));
+                            throw new SwitcherException(string.Format(CultureInfo.CurrentCulture, Resources.SourceErrorMessageFormatter, Environment.NewLine, exerr.Message, Pexels.Source));
                         }
                     }
                 }
